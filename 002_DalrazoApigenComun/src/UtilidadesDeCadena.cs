@@ -26,6 +26,13 @@ public static class UtilidadesDeCadena
             );
 
     /// <summary>
+    /// Replaces each "{0}", "{1}", ... placeholder with the value in that position; all other text,
+    /// named placeholders included, is left as it is.
+    /// </summary>
+    public static string Interpola(this string p_cadena, params string[] p_valores) =>
+        p_valores.Enumera().Aggregate(p_cadena, (p_resultado, p_valor) => p_resultado.Replace("{" + p_valor.Indice + "}", p_valor.Elemento));
+
+    /// <summary>
     /// Upper-cases only the first character, so "user-name x" becomes "User_namex"; null or empty
     /// input is returned unchanged.
     /// </summary>

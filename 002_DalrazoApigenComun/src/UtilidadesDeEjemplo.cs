@@ -154,9 +154,9 @@ public static class UtilidadesDeEjemplo
             OpenApiPassword tipado => "\"" + EscaparLiteralDeCadena(tipado.Value) + "\"",
             OpenApiDate tipado => $"new DateTime({tipado.Value.Year},{tipado.Value.Month},{tipado.Value.Day})",
             OpenApiDateTime tipado => $"new DateTime({tipado.Value.Year},{tipado.Value.Month},{tipado.Value.Day},{tipado.Value.Hour},{tipado.Value.Minute},{tipado.Value.Second})",
-            OpenApiArray tipado => $"new {NombreDePropiedad(DameSubElementoDeArray(p_tipo as Modelos.Array), p_configuracion)}{String.Concat(Enumerable.Repeat("[]", DameDimensionesDeArray(p_tipo as Modelos.Array)))}" +
+            OpenApiArray tipado => $"new {DameSubElementoDeArray(p_tipo as Modelos.Array).NombreDePropiedad(p_configuracion)}{String.Concat(Enumerable.Repeat("[]", DameDimensionesDeArray(p_tipo as Modelos.Array)))}" +
                 $"{{{String.Join(", ", tipado.Select(e => e.ComoCodigo((p_tipo as Modelos.Array).Elemento, p_configuracion)))}}}",
-            OpenApiObject tipado => $"new {NombreDePropiedad(p_tipo, p_configuracion)}(){{{String.Join(", ", tipado.Select(k => NombreDePropiedad(k.Key) + " = " + k.Value.ComoCodigo((p_tipo as IClase).Propiedades.First(p => p.NombreSinFormato == k.Key).Tipo, p_configuracion)))}}}",
+            OpenApiObject tipado => $"new {p_tipo.NombreDePropiedad(p_configuracion)}(){{{String.Join(", ", tipado.Select(k => k.Key.NombreDePropiedad() + " = " + k.Value.ComoCodigo((p_tipo as IClase).Propiedades.First(p => p.NombreSinFormato == k.Key).Tipo, p_configuracion)))}}}",
             _ => throw new NotSupportedException()
         };
     }

@@ -470,6 +470,18 @@ namespace Dalrazo.Apigen.LineaDeComandos
     }
 
     #region Clases para definicion formatos de argumetnos
+    internal interface IDescriptorArgumento
+    {
+    }
+
+    internal interface IDescriptorDefinicion<T> : IDescriptorArgumento
+    {
+    }
+
+    internal interface IDescriptorOpcional : IDescriptorArgumento
+    {
+    }
+
     internal interface IDescriptorTienePadre
     {
         IDescriptorArgumento Padre

@@ -18,6 +18,8 @@ public class Accion {
   private readonly Cuerpo? cuerpo;
   private readonly RespuestaDeAccion[] respuestas;
   private readonly CasoDeUso casoDeUso;
+  private readonly ResultadoDeCasoDeUso[] resultadosDeCasosDeUso;
+  private readonly Mapeo<ResultadoDeCasoDeUso, RespuestaDeAccion>[] mapeos;
 
   /// <summary>
   /// El constructor del modelo.
@@ -45,6 +47,9 @@ public class Accion {
     // The use case is built last because its interface and implementation receive this action,
     // whose parameters and responses must already be set.
     casoDeUso = CreaCasoDeUso();
+    // One result of the use case per response, each paired with the response it maps to.
+    resultadosDeCasosDeUso = respuestas.Select(p => new ResultadoDeCasoDeUso(casoDeUso, p)).ToArray();
+    mapeos = resultadosDeCasosDeUso.Select(p => Mapeo.Crea(p, p.RespuestaDeAccion)).ToArray();
   }
 
   /// <summary>
@@ -98,6 +103,16 @@ public class Accion {
   public CasoDeUso CasoDeUso => casoDeUso;
 
   /// <summary>
+  /// Los resultados del caso de uso, uno por respuesta.
+  /// </summary>
+  public ResultadoDeCasoDeUso[] ResultadosDeCasosDeUso => resultadosDeCasosDeUso;
+
+  /// <summary>
+  /// Los mapeos de cada resultado del caso de uso a su respuesta.
+  /// </summary>
+  public Mapeo<ResultadoDeCasoDeUso, RespuestaDeAccion>[] Mapeos => mapeos;
+
+  /// <summary>
   /// Define la ruta que contiene al verbo.
   /// </summary>
   public OpenApiPathItem Ruta => ruta;
@@ -128,7 +143,7 @@ public class Accion {
   /// <returns>Los tipos definidos para el cuerpo de la petición.</returns>
   private IEnumerable<ITipo> MapeaTipos(IDictionary<string, OpenApiMediaType> p_contenido) {
     // One type per media type in the content, with the media type passed as the format.
-    ITipo[] v_tipos = p_contenido.Select(p => Tipo.CreaTipo(configuracion, p.Value.Schema, Nombre, Nombre + "Peticion", formato: p.Key)).ToArray();
+    ITipo[] v_tipos = p_contenido.Select(p => Tipo.CreaTipo(configuracion, p.Value.Schema, Nombre, Nombre + "Peticion", p_formato: p.Key)).ToArray();
     if (v_tipos.Any()) return v_tipos;
     // Empty content yields a single void type, so callers always get at least one element.
     return Enumerable.Empty<ITipo>().DefaultIfEmpty(TipoEstandar.Void);

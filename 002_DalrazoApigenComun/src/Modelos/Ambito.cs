@@ -6,6 +6,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
     [Flags]
     public enum Ambito
     {
+        Ninguno = 0x0,
         SoloLectura = 0x1,
         SoloEscritura = 0x2
     }

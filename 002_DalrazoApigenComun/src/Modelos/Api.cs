@@ -13,6 +13,8 @@ namespace Dalrazo.Apigen.Comun.Modelos
         Cuerpo[] Cuerpos,
         RespuestaDeAccion[] RespuestasDeAccion,
         CasoDeUso[] CasosDeUso,
+        ResultadoDeCasoDeUso[] ResultadosDeCasosDeUso,
+        Mapeo<ResultadoDeCasoDeUso, RespuestaDeAccion>[] Mapeos,
         ModeloEnum[] TiposEnum
     );
 }

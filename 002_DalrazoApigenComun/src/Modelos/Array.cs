@@ -17,7 +17,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
 
         public Propiedad[] Propiedades { get; } = new Propiedad[0];
 
-        public Array(Configuracion p_configuracion, ITipo p_elemento, bool p_nullable, string? formato, string? tipoConversorJson)
+        public Array(Configuracion p_configuracion, ITipo p_elemento, bool p_nullable, string? formato, string? tipoConversorJson = null)
         {
             configuracion = p_configuracion;
             elemento = p_elemento;

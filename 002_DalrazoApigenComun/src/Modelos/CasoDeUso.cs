@@ -67,7 +67,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
                                     var tipo = Tipo.CreaTipo(configuracion, p.Value.Schema, Accion.Nombre, this.Nombre, interfaz.Nombre ?? "", p.Key).SoloEscritura();
                                     // Yields exactly one "peticion" parameter for this content
                                     // type.
-                                    return Enumerable.Empty<Parametro>().DefaultIfEmpty(new Parametro("peticion", tipo, "Cuerpo de la petición", true, OrigenDeParametro.Cuerpo));
+                                    return Enumerable.Empty<Parametro>().DefaultIfEmpty(new Parametro("peticion", tipo, "Cuerpo de la petición", true, OrigenDeParametro.Cuerpo, false, null));
                                 }));
                     return new ListaDeParametros(parametros.ToArray());
                 }).ToArray();

@@ -14,7 +14,9 @@ namespace Dalrazo.Apigen.Comun.Modelos
 		public string Nombre => clase.Nombre;
 		public string NombreCualificado => clase.NombreCualificado;
 		public string Formato => clase.Formato;
-		public ITipo DerivaDe => clase.DerivaDe;
+		public ITipo DerivaDe { get => clase.DerivaDe; set => clase.DerivaDe = value; }
+		public bool Nullable => clase.Nullable;
+		public string TipoConversorJson => clase.TipoConversorJson;
 		public string Descripcion => clase.Descripcion;
 
 		/// <summary>

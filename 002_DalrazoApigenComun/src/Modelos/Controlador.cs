@@ -28,10 +28,10 @@ public class Controlador
             .ToArray();
     }
 
-    public string Nombre => NombreDeClase(tag.Name);
+    public string Nombre => tag.Name.NombreDeClase();
     public string Descripcion => tag.Description;
 
-    public string EspacioDeNombres => Interpola(configuracion.Controladores.EspacioDeNombres, Nombre);
+    public string EspacioDeNombres => configuracion.Controladores.EspacioDeNombres.Interpola(Nombre);
 
     public Accion[] Acciones => acciones;
 
@@ -52,7 +52,7 @@ public class Controlador
             {
                 // The cast assumes every extension value is an IOpenApiAny and throws otherwise.
                 var ex = (Microsoft.OpenApi.Any.IOpenApiAny)attrib.Value;
-                yield return $"ExtensionOpenApi(\"{attrib.Key}\", {ComoLiteral(ex)})";
+                yield return $"ExtensionOpenApi(\"{attrib.Key}\", {ex.ComoLiteral()})";
             }
         }
     }

@@ -1,6 +1,6 @@
 using Microsoft.OpenApi.Models;
 using System.Linq;
-using static Dalrazo.Apigen.Comun.ClaseEstandar;
+using static Dalrazo.Apigen.Comun.Modelos.ClaseEstandar;
 using static Dalrazo.Apigen.Comun.UtilidadesDeCadena;
 using static Dalrazo.Apigen.Comun.UtilidadesDeEjemplo;
 using static Dalrazo.Apigen.Comun.UtilidadesDeTipo;

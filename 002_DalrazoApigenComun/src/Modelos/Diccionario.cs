@@ -22,7 +22,7 @@ public class Diccionario : IClaseGenerica
 
     public Propiedad[] Propiedades { get; } = new Propiedad[0];
 
-    public Diccionario(Configuracion p_configuracion, ITipo p_elemento, bool p_nullable, string formato, string? tipoConversorJson)
+    public Diccionario(Configuracion p_configuracion, ITipo p_elemento, bool p_nullable, string formato, string? tipoConversorJson = null)
     {
         configuracion = p_configuracion;
         elemento = p_elemento;

@@ -1,7 +1,7 @@
 using Microsoft.OpenApi.Models;
 using static Dalrazo.Apigen.Comun.UtilidadesDeCadena;
 using static Dalrazo.Apigen.Comun.UtilidadesDeEjemplo;
-using static Dalrazo.Apigen.Comun.ClaseEstandar;
+using static Dalrazo.Apigen.Comun.Modelos.ClaseEstandar;
 
 using System.Diagnostics;
 

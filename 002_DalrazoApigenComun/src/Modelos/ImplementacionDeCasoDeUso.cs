@@ -26,9 +26,9 @@ public class ImplementacionDeCasoDeUso
     /// Each namespace template is filled with the controller name and then the action name, in that
     /// order.
     /// </summary>
-    public string EspacioDeNombres => Interpola(configuracion.CasosDeUso.Implementacion.EspacioDeNombres, accion.Controlador.Nombre, accion.Nombre);
+    public string EspacioDeNombres => configuracion.CasosDeUso.Implementacion.EspacioDeNombres.Interpola(accion.Controlador.Nombre, accion.Nombre);
 
-    public string EspacioDeNombresRepositorioBlazorWebServer => Interpola(configuracion.RepositoriosBlazor.ImplementacionServer.EspacioDeNombres, accion.Controlador.Nombre, accion.Nombre);
+    public string EspacioDeNombresRepositorioBlazorWebServer => configuracion.RepositoriosBlazor.ImplementacionServer.EspacioDeNombres.Interpola(accion.Controlador.Nombre, accion.Nombre);
 
-    public string EspacioDeNombresRepositorioBlazorWebAssembly => Interpola(configuracion.RepositoriosBlazor.ImplementacionWasm.EspacioDeNombres, accion.Controlador.Nombre, accion.Nombre);
+    public string EspacioDeNombresRepositorioBlazorWebAssembly => configuracion.RepositoriosBlazor.ImplementacionWasm.EspacioDeNombres.Interpola(accion.Controlador.Nombre, accion.Nombre);
 }

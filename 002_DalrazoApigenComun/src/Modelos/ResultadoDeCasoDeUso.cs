@@ -7,12 +7,14 @@ namespace Dalrazo.Apigen.Comun.Modelos
     public class ResultadoDeCasoDeUso
     {
         /// <summary>
-        /// Only these status codes can name a result; any other code makes Nombre throw. Adding a
-        /// code here is the only way to support it.
+        /// Only these status codes can name a result, the same that RespuestaDeAccion names; any
+        /// other code makes Nombre throw.
         /// </summary>
         private static readonly Dictionary<string, string> plantillasDeNombre = new()
         {
             { "200", "{CasoDeUso}Ok" },
+            { "201", "{CasoDeUso}Creado" },
+            { "202", "{CasoDeUso}Aceptado" },
             { "204", "{CasoDeUso}OkSinContenido" },
             { "400", "{CasoDeUso}SolicitudIncorrecta" },
             { "401", "{CasoDeUso}NoAutorizado" },

@@ -142,7 +142,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
 
         #endregion
 
-        public static ITipo CreaTipo(Configuracion p_configuracion, OpenApiSchema p_esquema, string p_raiz, string p_nombrePredeterminado, string p_nombreClaseContenedora, string p_formato, bool p_omitirComoClaseContenedora = false, bool p_esTipoRespuesta = false)
+        public static ITipo CreaTipo(Configuracion p_configuracion, OpenApiSchema p_esquema, string p_raiz, string p_nombrePredeterminado, string p_nombreClaseContenedora = null, string p_formato = null, bool p_omitirComoClaseContenedora = false, bool p_esTipoRespuesta = false)
         {
             // The default base type is a standard object whose nullability follows the schema.
             return CreaTipo(p_configuracion, p_esquema, p_raiz, p_nombrePredeterminado, ClaseEstandar.Objeto(p_configuracion, p_esquema.Nullable, p_formato, null), p_nombreClaseContenedora, p_formato, p_omitirComoClaseContenedora, p_esTipoRespuesta);
@@ -171,10 +171,10 @@ namespace Dalrazo.Apigen.Comun.Modelos
                     {
                         case "type":
                             v_tipo = new TipoMapeable(
-                                derivadoDe: new ClaseEstandar(p_configuracion, "object", p_esquema.Nullable, p_formato),
-                                nueva: new ClaseEstandar(p_configuracion, "System.Type", p_esquema.Nullable, p_formato),
-                                paraNueva: x => $"{x} as Type",
-                                paraDerivada: x => $"{x}", // no puede hacer un .ToString()
+                                p_tipoOrigen: new ClaseEstandar(p_configuracion, "object", p_esquema.Nullable, p_formato),
+                                p_tipoDestino: new ClaseEstandar(p_configuracion, "System.Type", p_esquema.Nullable, p_formato),
+                                p_mapea: x => $"{x} as Type",
+                                p_mapeaInverso: x => $"{x}", // no puede hacer un .ToString()
                                 p_formato);
                             break;
                         case "binary":
@@ -185,10 +185,10 @@ namespace Dalrazo.Apigen.Comun.Modelos
                             break;
                         case "dynamic":
                             v_tipo = new TipoEntradaMapeable(
-                                nueva: new ClaseEstandar(p_configuracion, "dynamic", p_esquema.Nullable, p_formato),
-                                derivadoDe: new ClaseEstandar(p_configuracion, "object", p_esquema.Nullable, p_formato),
-                                paraNueva: x => $"{x}",
-                                p_formato);
+                                p_tipoDestino: new ClaseEstandar(p_configuracion, "dynamic", p_esquema.Nullable, p_formato),
+                                p_tipoOrigen: new ClaseEstandar(p_configuracion, "object", p_esquema.Nullable, p_formato),
+                                p_mapea: x => $"{x}",
+                                formato: p_formato);
                             break;
                         default:
                             {

@@ -6,7 +6,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
     /// Name, qualified name and nullability all come from the target type, so generated code
     /// declares the target type.
     /// </summary>
-    public class TipoEntradaMapeable(ITipo p_tipoOrigen, ITipo p_tipoDestino, Func<string, string> p_mapea, string formato, string tipoConversorJson) : ITipoEntradaMapeable
+    public class TipoEntradaMapeable(ITipo p_tipoOrigen, ITipo p_tipoDestino, Func<string, string> p_mapea, string formato, string tipoConversorJson = null) : ITipoEntradaMapeable
     {
         protected readonly ITipo tipoOrigen = p_tipoOrigen;
         protected readonly ITipo tipoDestino = p_tipoDestino;

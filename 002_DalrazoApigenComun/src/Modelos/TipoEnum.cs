@@ -11,7 +11,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
         OpenApiSchema p_esquema,
         string p_formato,
         bool p_nullable,
-        string tipoConversorJson)
+        string tipoConversorJson = null)
         : ITipo
     {
         private readonly string nombre = p_nombre;

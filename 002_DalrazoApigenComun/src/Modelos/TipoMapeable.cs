@@ -4,7 +4,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
     /// Adds the inverse conversion to TipoEntradaMapeable, so the type can be used for input and
     /// for output.
     /// </summary>
-    public class TipoMapeable(ITipo p_tipoOrigen, ITipo p_tipoDestino, Func<string, string> p_mapea, Func<string, string> p_mapeaInverso, string formato, string tipoConversorJson) : TipoEntradaMapeable(p_tipoOrigen, p_tipoDestino, p_mapea, formato, tipoConversorJson), ITipoSalidaMapeable
+    public class TipoMapeable(ITipo p_tipoOrigen, ITipo p_tipoDestino, Func<string, string> p_mapea, Func<string, string> p_mapeaInverso, string formato, string tipoConversorJson = null) : TipoEntradaMapeable(p_tipoOrigen, p_tipoDestino, p_mapea, formato, tipoConversorJson), ITipoSalidaMapeable
     {
         private readonly Func<string, string> mapeaInverso = p_mapeaInverso;
 

@@ -16,6 +16,8 @@ namespace Dalrazo.Apigen.Comun.Modelos
 		/// </summary>
 		public string Nombre => "object";
 		public string NombreCualificado => "object";
+		public bool Nullable => Tipos.Any(p_tipo => p_tipo.Nullable);
+		public string TipoConversorJson => null;
 
 		/// <summary>
 		/// Builds a new union with each member narrowed; Formato is carried over and the original

@@ -1,0 +1,49 @@
+namespace Dalrazo.Apigen.Tests;
+
+public class ProgramaTests
+{
+    [Fact]
+    public void UnArgumentoDesconocidoOAusenteMuestraElErrorYElUso()
+    {
+        var (v_codigo, v_salida) = Entorno.Ejecuta(Entorno.CarpetaNueva(), "-x=1");
+        Assert.Equal(1, v_codigo);
+        Assert.Contains("'x' no es un parámetro válido.", v_salida);
+        Assert.Contains("'i' es obligatorio.", v_salida);
+        Assert.Contains("-i=entrada.yaml [-c=apigen.config.json] [-op=operación]", v_salida);
+        Assert.Contains("Fichero de entrada.", v_salida);
+    }
+
+    [Fact]
+    public void UnaEntradaOUnaReferenciaQueNoExisteTerminaConError()
+    {
+        var v_carpeta = Entorno.CarpetaNueva();
+        var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=no.yaml");
+        Assert.Equal(1, v_codigo);
+        Assert.Contains("no.yaml", v_salida);
+
+        File.WriteAllText(Path.Combine(v_carpeta, "api.yaml"), "openapi: 3.0.1\ncomponents:\n  schemas:\n    A:\n      $ref: './falta.yaml'\n");
+        (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml");
+        Assert.Equal(1, v_codigo);
+        Assert.Contains("falta.yaml", v_salida);
+    }
+
+    [Fact]
+    public void SinConfiguracionNoEscribeNadaYSinCUsaLaDeLaCarpeta()
+    {
+        var v_carpeta = Entorno.Ejemplo();
+        File.Delete(Path.Combine(v_carpeta, "apigen.config.json"));
+        var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml", "-c=nada.json");
+        Assert.Equal(0, v_codigo);
+        Assert.Contains("\"nada.json\" no existe.", v_salida);
+        Assert.False(Directory.Exists(Path.Combine(v_carpeta, "salida")));
+
+        (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml");
+        Assert.Contains("Se usará \"" + Path.Combine(v_carpeta, "apigen.config.json") + "\"", v_salida);
+        Assert.Contains("\"./apigen.config.json\" no existe.", v_salida);
+
+        File.WriteAllText(Path.Combine(v_carpeta, "apigen.config.json"), "{ \"descripcion\": { \"ruta\": \"salida/api.json\" } }");
+        (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml");
+        Assert.True(v_codigo == 0, v_salida);
+        Assert.Contains("\"openapi\": \"3.0", Entorno.Lee(v_carpeta, "salida/api.json"));
+    }
+}
