@@ -27,6 +27,7 @@ public class EjemploCompletoTests
         var v_ficheros = Directory.GetFiles(Path.Combine(v_carpeta, "salida"), "*.cs", SearchOption.AllDirectories).Select(Path.GetFileName).ToArray();
         Assert.Contains("CreaMascotaPeticion.cs", v_ficheros);
         Assert.Contains("CreaMascotaRespuestaCreado.cs", v_ficheros);
-        Assert.All(v_ficheros, p => Assert.Contains("CreaMascota", p));
+        Assert.Contains("MascotasController.cs", v_ficheros);
+        Assert.All(v_ficheros.Where(p => p != "MascotasController.cs"), p => Assert.Contains("CreaMascota", p));
     }
 }

@@ -42,6 +42,14 @@ namespace Dalrazo.Apigen.AspnetCore5
                 GeneraPeticiones(p_api);
             if (p_configuracion.Respuestas != null)
                 GeneraRespuestas(p_api);
+            if (p_configuracion.CasosDeUso?.Interfaz != null)
+                GeneraInterfacesDeCasosDeUso(p_api);
+            if (p_configuracion.CasosDeUso?.Implementacion != null)
+                GeneraImplementacionesDeCasosDeUso(p_api);
+            if (p_configuracion.Mapeos != null)
+                GeneraMapeos(p_api);
+            if (p_configuracion.Controladores != null)
+                GeneraControladores(p_api);
         }
 
         /// <summary>
