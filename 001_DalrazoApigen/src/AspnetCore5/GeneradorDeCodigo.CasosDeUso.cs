@@ -13,7 +13,7 @@ namespace Dalrazo.Apigen.AspnetCore5
         /// One method of a use case: a list of parameters of the interface with the result of one
         /// format, or void when the action has no OK response.
         /// </summary>
-        private record MetodoDeCasoDeUso(string Nombre, ITipo Resultado, ListaDeParametros Parametros, int Indice);
+        private record MetodoDeCasoDeUso(string Nombre, string Formato, ITipo Resultado, ListaDeParametros Parametros, int Indice);
 
         private IEnumerable<MetodoDeCasoDeUso> MetodosDeCasoDeUso(InterfazDeCasoDeUso p_interfaz)
         {
@@ -22,7 +22,7 @@ namespace Dalrazo.Apigen.AspnetCore5
                 : p_interfaz.TiposDeResultadoPorFormato.ToArray();
             foreach (var (v_parametros, v_indice) in p_interfaz.Parametros.Enumera())
                 foreach (var v_resultado in v_resultados)
-                    yield return new MetodoDeCasoDeUso(p_interfaz.Accion.Nombre + v_resultado.Key.MapeaFormato(), v_resultado.Value, v_parametros, v_indice);
+                    yield return new MetodoDeCasoDeUso(p_interfaz.Accion.Nombre + v_resultado.Key.MapeaFormato(), v_resultado.Key, v_resultado.Value, v_parametros, v_indice);
         }
 
         private string TipoDeRetorno(ITipo p_resultado)

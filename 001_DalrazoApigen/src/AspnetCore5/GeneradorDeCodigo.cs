@@ -50,6 +50,12 @@ namespace Dalrazo.Apigen.AspnetCore5
                 GeneraMapeos(p_api);
             if (p_configuracion.Controladores != null)
                 GeneraControladores(p_api);
+            if (p_configuracion.RepositoriosBlazor?.Interfaz != null)
+                GeneraInterfacesBlazor(p_api);
+            if (p_configuracion.RepositoriosBlazor?.ImplementacionServer != null)
+                GeneraImplementacionesBlazorServer(p_api);
+            if (p_configuracion.RepositoriosBlazor?.ImplementacionWasm != null)
+                GeneraImplementacionesBlazorWasm(p_api);
         }
 
         /// <summary>
