@@ -30,50 +30,37 @@ namespace Dalrazo.Apigen.AspnetCore5
             }
         }
 
-        private void GeneraImplementacionesBlazorServer(Api p_api)
-        {
-            foreach (var v_casoDeUso in p_api.CasosDeUso)
-            {
-                var v_interfaz = v_casoDeUso.Interfaz;
-                var v_nombre = v_casoDeUso.Implementacion.Nombre;
-                EscribeFichero(configuracion.RepositoriosBlazor.ImplementacionServer, null, v_casoDeUso.Accion, v_nombre + ".cs",
-                    v_casoDeUso.Implementacion.EspacioDeNombresRepositorioBlazorWebServer, [v_interfaz.EspacioDeNombres], p_escritor =>
-                {
-                    p_escritor.WriteLine($"public class {v_nombre} : {InterfazBlazor(v_interfaz)}");
-                    AbreBloque(p_escritor);
-                    p_escritor.WriteLine($"private readonly {v_interfaz.Nombre} casoDeUso;");
-                    p_escritor.WriteLineNoTabs("");
-                    p_escritor.WriteLine($"public {v_nombre}({v_interfaz.Nombre} p_casoDeUso) => casoDeUso = p_casoDeUso;");
-                    foreach (var v_metodo in MetodosDeCasoDeUso(v_interfaz))
-                    {
-                        p_escritor.WriteLineNoTabs("");
-                        var v_argumentos = v_metodo.Parametros.Parametros.Select(p => p.Nombre.NombreDeParametro());
-                        p_escritor.WriteLine($"public {Firma(v_metodo)} => casoDeUso.{v_metodo.Nombre}({string.Join(", ", v_argumentos)});");
-                    }
-                    CierraBloque(p_escritor);
-                    return true;
-                });
-            }
-        }
+        private void GeneraImplementacionesBlazorServer(Api p_api) =>
+            GeneraImplementacionesBlazor(p_api, configuracion.RepositoriosBlazor.ImplementacionServer, p => p.EspacioDeNombresRepositorioBlazorWebServer, [],
+                p => p.Nombre, "casoDeUso", (p_escritor, p_accion, p_metodo) =>
+                    p_escritor.WriteLine($"public {Firma(p_metodo)} => casoDeUso.{p_metodo.Nombre}({string.Join(", ", p_metodo.Parametros.Parametros.Select(p => p.Nombre.NombreDeParametro()))});"));
 
-        private void GeneraImplementacionesBlazorWasm(Api p_api)
+        private void GeneraImplementacionesBlazorWasm(Api p_api) =>
+            GeneraImplementacionesBlazor(p_api, configuracion.RepositoriosBlazor.ImplementacionWasm, p => p.EspacioDeNombresRepositorioBlazorWebAssembly, usingsWasm,
+                p => "HttpClient", "cliente", EscribeMetodoWasm);
+
+        /// <summary>
+        /// Writes per use case a class of the Blazor interface over what its constructor is given
+        /// (the field p_campo, of type p_tipoCampo), with each method written by p_metodo.
+        /// </summary>
+        private void GeneraImplementacionesBlazor(Api p_api, FicheroCodigo p_fichero, Func<ImplementacionDeCasoDeUso, string> p_espacioDeNombres, IEnumerable<string> p_usings,
+            Func<InterfazDeCasoDeUso, string> p_tipoCampo, string p_campo, Action<IndentedTextWriter, Accion, MetodoDeCasoDeUso> p_metodo)
         {
             foreach (var v_casoDeUso in p_api.CasosDeUso)
             {
                 var v_interfaz = v_casoDeUso.Interfaz;
                 var v_nombre = v_casoDeUso.Implementacion.Nombre;
-                EscribeFichero(configuracion.RepositoriosBlazor.ImplementacionWasm, null, v_casoDeUso.Accion, v_nombre + ".cs",
-                    v_casoDeUso.Implementacion.EspacioDeNombresRepositorioBlazorWebAssembly, usingsWasm.Append(v_interfaz.EspacioDeNombres), p_escritor =>
+                EscribeFichero(p_fichero, null, v_casoDeUso.Accion, v_nombre + ".cs", p_espacioDeNombres(v_casoDeUso.Implementacion), p_usings.Append(v_interfaz.EspacioDeNombres), p_escritor =>
                 {
                     p_escritor.WriteLine($"public class {v_nombre} : {InterfazBlazor(v_interfaz)}");
                     AbreBloque(p_escritor);
-                    p_escritor.WriteLine("private readonly HttpClient cliente;");
+                    p_escritor.WriteLine($"private readonly {p_tipoCampo(v_interfaz)} {p_campo};");
                     p_escritor.WriteLineNoTabs("");
-                    p_escritor.WriteLine($"public {v_nombre}(HttpClient p_cliente) => cliente = p_cliente;");
+                    p_escritor.WriteLine($"public {v_nombre}({p_tipoCampo(v_interfaz)} p_{p_campo}) => {p_campo} = p_{p_campo};");
                     foreach (var v_metodo in MetodosDeCasoDeUso(v_interfaz))
                     {
                         p_escritor.WriteLineNoTabs("");
-                        EscribeMetodoWasm(p_escritor, v_casoDeUso.Accion, v_metodo);
+                        p_metodo(p_escritor, v_casoDeUso.Accion, v_metodo);
                     }
                     CierraBloque(p_escritor);
                     return true;
