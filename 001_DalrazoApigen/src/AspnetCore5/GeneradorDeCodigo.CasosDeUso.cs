@@ -64,8 +64,7 @@ namespace Dalrazo.Apigen.AspnetCore5
                         v_tipos.Add(v_metodo.Resultado);
                         v_tipos.AddRange(v_metodo.Parametros.Parametros.Select(p => p.Tipo));
                     }
-                    var v_todos = v_tipos.SelectMany(Tipo.ExtraeTipos).Where(p => p is Clase or ClasePolimorfa or TipoEnum).DistinctBy(p => p.NombreCualificado).ToArray();
-                    EscribeTiposAnidados(p_escritor, v_interfaz.EspacioDeNombres, v_interfaz.Nombre, v_todos);
+                    EscribeTiposAnidados(p_escritor, v_interfaz.EspacioDeNombres, v_interfaz.Nombre, TiposAEscribir(v_tipos));
                     CierraBloque(p_escritor);
                     return true;
                 });

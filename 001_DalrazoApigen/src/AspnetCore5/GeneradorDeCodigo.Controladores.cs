@@ -211,8 +211,8 @@ namespace Dalrazo.Apigen.AspnetCore5
         private void EscribeResultado(IndentedTextWriter p_escritor, Accion p_accion, MetodoDeCasoDeUso p_metodo, string p_llamada)
         {
             var v_interfaz = p_accion.CasoDeUso.Interfaz;
-            var v_formato = v_interfaz.TiposDeResultadoPorFormato.Keys.FirstOrDefault();
-            if (v_formato == null)
+            var v_formato = p_metodo.Formato;
+            if (v_interfaz.TiposDeResultadoPorFormato.Count == 0)
             {
                 p_escritor.WriteLine(p_llamada + ";");
                 p_escritor.WriteLine("return NoContent();");

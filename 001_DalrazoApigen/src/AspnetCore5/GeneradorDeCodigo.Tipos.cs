@@ -37,6 +37,12 @@ namespace Dalrazo.Apigen.AspnetCore5
         }
 
         /// <summary>
+        /// The classes and enums reached from the given types, once each.
+        /// </summary>
+        private static ITipo[] TiposAEscribir(IEnumerable<ITipo> p_raices) =>
+            p_raices.SelectMany(Tipo.ExtraeTipos).Where(p => p is Clase or ClasePolimorfa or TipoEnum).DistinctBy(p => p.NombreCualificado).ToArray();
+
+        /// <summary>
         /// Writes the classes and enums reached from the given types that the namespace does not
         /// have yet, each inside the type its qualified name names as container. Those whose
         /// container is p_contenedorRaiz, or no type written here, go at this level. Returns whether
@@ -44,7 +50,7 @@ namespace Dalrazo.Apigen.AspnetCore5
         /// </summary>
         private bool EscribeTipos(IndentedTextWriter p_escritor, string p_espacioDeNombres, IEnumerable<ITipo> p_raices, string p_contenedorRaiz = "")
         {
-            var v_tipos = p_raices.SelectMany(Tipo.ExtraeTipos).Where(p => p is Clase or ClasePolimorfa or TipoEnum).DistinctBy(p => p.NombreCualificado).ToArray();
+            var v_tipos = TiposAEscribir(p_raices);
             var v_nombres = v_tipos.Select(p => p.NombreCualificado).ToHashSet();
             var v_escritos = 0;
             foreach (var v_tipo in v_tipos.Where(p => Contenedor(p) == p_contenedorRaiz || !v_nombres.Contains(Contenedor(p))))
