@@ -26,7 +26,7 @@ public class BlazorTests
         Assert.Contains("using Tienda.CasosDeUso.Mascotas;\n\nnamespace Tienda.Blazor.Server.Mascotas\n", v_servidor);
         Assert.Contains("public class ListaMascotas : Tienda.Blazor.Mascotas.IListaMascotas\n", v_servidor);
         Assert.Contains("public ListaMascotas(IListaMascotas p_casoDeUso) => casoDeUso = p_casoDeUso;", v_servidor);
-        Assert.Contains("public Task<IListaMascotas.Resultados> ListaMascotas(IListaMascotas.estadoParametro estado, int limite, string x_Idioma) => casoDeUso.ListaMascotas(estado, limite, x_Idioma);", v_servidor);
+        Assert.Contains("\n        Task<IListaMascotas.Resultados> IListaMascotas.ListaMascotas(IListaMascotas.estadoParametro estado, int limite, string x_Idioma) => casoDeUso.ListaMascotas(estado, limite, x_Idioma);", v_servidor);
     }
 
     [Fact]
@@ -38,7 +38,7 @@ public class BlazorTests
         var v_borra = Entorno.Lee(v_carpeta, "salida/Wasm/BorraMascota.cs");
         Assert.Contains("using System.Net.Http;\nusing System.Net.Http.Json;\nusing Tienda.CasosDeUso.Mascotas;\n", v_borra);
         Assert.Contains("public BorraMascota(HttpClient p_cliente) => cliente = p_cliente;", v_borra);
-        Assert.Contains("public async Task BorraMascota(long id)\n        {\n            var v_url = $\"/mascotas/{Uri.EscapeDataString(Convert.ToString(id)!)}\";\n            using var v_peticion = new HttpRequestMessage(HttpMethod.Delete, v_url);\n            using var v_respuesta = (await cliente.SendAsync(v_peticion));\n            v_respuesta.EnsureSuccessStatusCode();\n        }", v_borra);
+        Assert.Contains("\n        async Task IBorraMascota.BorraMascota(long id)\n        {\n            var v_url = $\"/mascotas/{Uri.EscapeDataString(Convert.ToString(id)!)}\";\n            using var v_peticion = new HttpRequestMessage(HttpMethod.Delete, v_url);\n            using var v_respuesta = (await cliente.SendAsync(v_peticion));\n            v_respuesta.EnsureSuccessStatusCode();\n        }", v_borra);
         var v_lista = Entorno.Lee(v_carpeta, "salida/Wasm/ListaMascotas.cs");
         Assert.Contains("v_consulta.Add(\"limite=\" + Uri.EscapeDataString(Convert.ToString(limite)!));", v_lista);
         Assert.Contains("if (v_consulta.Count > 0) v_url += \"?\" + string.Join(\"&\", v_consulta);", v_lista);
@@ -51,7 +51,7 @@ public class BlazorTests
 
         v_carpeta = Entorno.GeneraEjemplo(Configuracion(false, v_wasm));
         var v_dame = Entorno.Lee(v_carpeta, "salida/Wasm/DameMascota.cs");
-        Assert.Contains("public IDameMascota.Mascota DameMascota(long id)\n", v_dame);
+        Assert.Contains("\n        IDameMascota.Mascota IDameMascota.DameMascota(long id)\n", v_dame);
         Assert.Contains("using var v_respuesta = cliente.SendAsync(v_peticion).GetAwaiter().GetResult();", v_dame);
         Assert.Contains("return v_respuesta.Content.ReadFromJsonAsync<IDameMascota.Mascota>().GetAwaiter().GetResult()!;", v_dame);
     }

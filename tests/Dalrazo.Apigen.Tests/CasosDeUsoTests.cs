@@ -39,7 +39,7 @@ public class CasosDeUsoTests
         Assert.Contains("namespace Tienda.CasosDeUso.Mascotas.Implementacion\n", v_implementacion);
         Assert.Contains("using Tienda.CasosDeUso.Mascotas;\n", v_implementacion);
         Assert.Contains("public class ListaMascotas : IListaMascotas\n", v_implementacion);
-        Assert.Contains("public Task<IListaMascotas.Resultados> ListaMascotas(IListaMascotas.estadoParametro estado, int limite, string x_Idioma) => throw new NotImplementedException();", v_implementacion);
+        Assert.Contains("\n        Task<IListaMascotas.Resultados> IListaMascotas.ListaMascotas(IListaMascotas.estadoParametro estado, int limite, string x_Idioma) => throw new NotImplementedException();", v_implementacion);
 
         File.WriteAllText(v_ruta, "// rellenado a mano");
         var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml", "-c=apigen.config.json");
@@ -69,6 +69,19 @@ public class CasosDeUsoTests
         var v_animales = Entorno.Lee(v_carpeta, "salida/Mapeos/Animales/ListaAnimalesMapeos.cs");
         Assert.Contains("p_resultado.Select(x0 => x0 switch { IListaAnimales.Perro x1 => (ListaAnimalesOkRespuesta)new Perro { Ladra = x1.Ladra }, IListaAnimales.Gato x1 => (ListaAnimalesOkRespuesta)new Gato { Maulla = x1.Maulla }, _ => throw new InvalidOperationException() }).ToArray()", v_animales);
         Assert.Contains("ListaAnimalesOkXml(this ControllerBase p_controlador, IListaAnimales.ListaAnimalesRespuestaOk[] p_resultado)", v_animales);
+    }
+
+    [Fact]
+    public void UnaRespuestaSinContenidoConCabecerasLasDevuelve()
+    {
+        var v_carpeta = Entorno.Ejemplo();
+        var v_api = Entorno.Lee(v_carpeta, "api.yaml").Replace("description: Borrada\n", "description: Borrada\n          headers:\n            X-Traza:\n              schema:\n                type: string\n");
+        File.WriteAllText(Path.Combine(v_carpeta, "api.yaml"), v_api);
+
+        var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml", "-c=apigen.config.json");
+        Assert.True(v_codigo == 0, v_salida);
+        var v_mapeos = Entorno.Lee(v_carpeta, "salida/Mapeos/Mascotas/BorraMascotaMapeos.cs");
+        Assert.Contains("BorraMascotaOkSinContenido(this ControllerBase p_controlador, IBorraMascota.Resultados p_resultado)\n        {\n            p_controlador.Response.Headers[\"X-Traza\"] = Convert.ToString(p_resultado.X_Traza);\n            return p_controlador.StatusCode(204);", v_mapeos);
     }
 
     [Fact]

@@ -33,7 +33,7 @@ namespace Dalrazo.Apigen.AspnetCore5
         private void GeneraImplementacionesBlazorServer(Api p_api) =>
             GeneraImplementacionesBlazor(p_api, configuracion.RepositoriosBlazor.ImplementacionServer, p => p.EspacioDeNombresRepositorioBlazorWebServer, [],
                 p => p.Nombre, "casoDeUso", (p_escritor, p_accion, p_metodo) =>
-                    p_escritor.WriteLine($"public {Firma(p_metodo)} => casoDeUso.{p_metodo.Nombre}({string.Join(", ", p_metodo.Parametros.Parametros.Select(p => p.Nombre.NombreDeParametro()))});"));
+                    p_escritor.WriteLine($"{Firma(p_metodo, p_accion.CasoDeUso.Interfaz.Nombre)} => casoDeUso.{p_metodo.Nombre}({string.Join(", ", p_metodo.Parametros.Parametros.Select(p => p.Nombre.NombreDeParametro()))});"));
 
         private void GeneraImplementacionesBlazorWasm(Api p_api) =>
             GeneraImplementacionesBlazor(p_api, configuracion.RepositoriosBlazor.ImplementacionWasm, p => p.EspacioDeNombresRepositorioBlazorWebAssembly, usingsWasm,
@@ -80,7 +80,7 @@ namespace Dalrazo.Apigen.AspnetCore5
         private void EscribeMetodoWasm(IndentedTextWriter p_escritor, Accion p_accion, MetodoDeCasoDeUso p_metodo)
         {
             var v_parametros = p_metodo.Parametros.Parametros;
-            p_escritor.WriteLine($"public {(configuracion.Asincrono ? "async " : "")}{Firma(p_metodo)}");
+            p_escritor.WriteLine($"{(configuracion.Asincrono ? "async " : "")}{Firma(p_metodo, p_accion.CasoDeUso.Interfaz.Nombre)}");
             AbreBloque(p_escritor);
             var v_ruta = v_parametros.Where(p => p.Origen == OrigenDeParametro.Ruta)
                 .Aggregate(p_accion.PlantillaDeRuta, (p_plantilla, p) => p_plantilla.Replace("{" + p.Nombre + "}", $"{{Uri.EscapeDataString({Texto(p.Nombre.NombreDeParametro())})}}"));

@@ -33,8 +33,11 @@ namespace Dalrazo.Apigen.AspnetCore5
             return configuracion.Asincrono ? $"Task<{v_nombre}>" : v_nombre;
         }
 
-        private string Firma(MetodoDeCasoDeUso p_metodo) =>
-            $"{TipoDeRetorno(p_metodo.Resultado)} {p_metodo.Nombre}({string.Join(", ", p_metodo.Parametros.Parametros.Select(p => $"{p.Tipo.NombreCualificadoDePropiedad(configuracion)} {p.Nombre.NombreDeParametro()}"))})";
+        /// <summary>
+        /// The method's signature; with p_interfaz, as an explicit implementation of that interface.
+        /// </summary>
+        private string Firma(MetodoDeCasoDeUso p_metodo, string? p_interfaz = null) =>
+            $"{TipoDeRetorno(p_metodo.Resultado)} {(p_interfaz == null ? "" : p_interfaz + ".")}{p_metodo.Nombre}({string.Join(", ", p_metodo.Parametros.Parametros.Select(p => $"{p.Tipo.NombreCualificadoDePropiedad(configuracion)} {p.Nombre.NombreDeParametro()}"))})";
 
         private static void EscribeDocumentacionDeMetodo(IndentedTextWriter p_escritor, Accion p_accion, IEnumerable<Parametro> p_parametros)
         {
@@ -82,7 +85,7 @@ namespace Dalrazo.Apigen.AspnetCore5
                     p_escritor.WriteLine($"public class {v_implementacion.Nombre} : {v_casoDeUso.Interfaz.Nombre}");
                     AbreBloque(p_escritor);
                     foreach (var v_metodo in MetodosDeCasoDeUso(v_casoDeUso.Interfaz))
-                        p_escritor.WriteLine($"public {Firma(v_metodo)} => throw new NotImplementedException();");
+                        p_escritor.WriteLine($"{Firma(v_metodo, v_casoDeUso.Interfaz.Nombre)} => throw new NotImplementedException();");
                     CierraBloque(p_escritor);
                     return true;
                 }, p_soloSiNoExiste: true);

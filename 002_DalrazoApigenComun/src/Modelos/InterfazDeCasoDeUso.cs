@@ -235,7 +235,7 @@ public class InterfazDeCasoDeUso
 					esquemaObjeto,
 					@namespace,
 					nombre,
-					ClaseEstandar.Objeto(configuracion,p_respuesta.Esquema.Nullable, p_respuesta.Formato, null),
+					ClaseEstandar.Objeto(configuracion,p_respuesta.Esquema?.Nullable ?? false, p_respuesta.Formato, null),
 					namespacepadre,
 					p_respuesta.Formato,
 					false,
