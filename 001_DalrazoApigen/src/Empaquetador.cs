@@ -24,13 +24,18 @@ namespace Dalrazo.Apigen
             Dictionary<object, object> objetoRaiz = CargaYaml(p_fichero);
             Dictionary<object, object> resultado = new Dictionary<object, object>();
             Dictionary<string, Dictionary<object, object>> referencias = new Dictionary<string, Dictionary<object, object>>(StringComparer.OrdinalIgnoreCase);
+            // The root file is known from the start, so a file that refers back to it gets this
+            // same dictionary instead of a fresh copy.
+            referencias.Add(Path.GetFullPath(p_fichero), objetoRaiz);
             // The same components dictionary is put into the result and into the root, so internal
             // pointers resolved against the result see the root's components.
             Dictionary<object, object> definiciones = objetoRaiz.ContainsKey("components") ? (Dictionary<object, object>)objetoRaiz["components"] : new Dictionary<object, object>();
             resultado.Add("components", definiciones);
             // Components are resolved before the rest so that paths and operations pointing into
-            // them find already expanded entries.
+            // them find already expanded entries. The root is marked meanwhile, as it holds them.
+            objetoRaiz[Resolviendo] = Resolviendo;
             ResuelveObjeto(definiciones, raizArchivosDefinicion, resultado, referencias);
+            objetoRaiz.Remove(Resolviendo);
             ResuelveObjeto(objetoRaiz, raizArchivosDefinicion, resultado, referencias);
             return GeneraYaml(objetoRaiz);
         }
@@ -73,7 +78,17 @@ namespace Dalrazo.Apigen
                     // Only a map whose sole key is "$ref" with a string value counts as a
                     // reference; "$ref" with sibling keys is kept as a normal map.
                     if (objeto.Count == 1 && objeto.TryGetValue(DolarRef, out object puntero) && puntero is string puntero2)
+                    {
                         (resultado, raiz) = TrataComponente(puntero2, p_carpeta, p_definiciones, p_referencias);
+                        // A dictionary still being resolved holds this reference: putting it here
+                        // would close a cycle, so the reference is kept, an external one as a full
+                        // path, since the root's pass walks it again from another folder.
+                        if (((Dictionary<object, object>)resultado).ContainsKey(Resolviendo))
+                        {
+                            resultado = objeto;
+                            if (!puntero2.StartsWith('#')) objeto[DolarRef] = Path.GetFullPath(Path.Combine(p_carpeta, puntero2));
+                        }
+                    }
                     // A reference map is walked with the referenced file's folder, so nested
                     // relative paths resolve from that file.
                     ResuelveObjeto(objeto, raiz, p_definiciones, p_referencias);
@@ -128,10 +143,10 @@ namespace Dalrazo.Apigen
             if (!p_referencias.TryGetValue(referencia, out Dictionary<object, object> referenciado))
             {
                 referenciado = CargaYaml(referencia);
-                ResuelveObjeto(referenciado, subCarpeta, p_definiciones, p_referencias);
-                // The file is cached only after resolving, so a cycle back to it before then loads
-                // it again.
+                // The file is cached before resolving, so a cycle back to it finds this dictionary
+                // marked instead of loading it again.
                 p_referencias.Add(referencia, referenciado);
+                ResuelveObjeto(referenciado, subCarpeta, p_definiciones, p_referencias);
             }
             return (referenciado, subCarpeta);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using Microsoft.OpenApi.Any;
 using Dalrazo.Apigen.Comun.Modelos;
@@ -64,7 +65,8 @@ public static class UtilidadesDeEjemplo
 
     /// <summary>
     /// Produces a C# literal for a scalar. Long, float and double get L, f and d suffixes so the
-    /// literal keeps its type. Arrays and objects are not handled and throw.
+    /// literal keeps its type; dates, which have no literal, become quoted text. Arrays and objects
+    /// are not handled and throw.
     /// </summary>
     public static string ComoLiteral(this IOpenApiAny p_valor)
     {
@@ -78,8 +80,8 @@ public static class UtilidadesDeEjemplo
             OpenApiFloat tipado => Convert.ToString(tipado.Value, CultureInfo.InvariantCulture) + "f",
             OpenApiDouble tipado => Convert.ToString(tipado.Value, CultureInfo.InvariantCulture) + "d",
             OpenApiString tipado => "\"" + EscaparLiteralDeCadena(Convert.ToString(tipado.Value)) + "\"",
-            OpenApiDate tipado => "new DateTime(\"" + tipado.Value.ToString("yyyy-MM-dd") + "\")",
-            OpenApiDateTime tipado => "new DateTime(\"" + tipado.Value.ToString("yyyy-MM-ddTHH:mm:ss") + "\")",
+            OpenApiDate tipado => "\"" + tipado.Value.ToString("yyyy-MM-dd") + "\"",
+            OpenApiDateTime tipado => "\"" + tipado.Value.ToString("yyyy-MM-ddTHH:mm:ss") + "\"",
             _ => throw new NotSupportedException()
         };
     }
@@ -110,7 +112,8 @@ public static class UtilidadesDeEjemplo
 
     /// <summary>
     /// Produces JSON text. A C# null gives a C# null, but OpenApiNull gives the JSON token null.
-    /// Numbers use the invariant culture so a decimal comma never appears.
+    /// Numbers use the invariant culture so a decimal comma never appears; strings are escaped as
+    /// JSON, keeping letters outside ASCII as they are.
     /// </summary>
     public static string ComoJsonString(this IOpenApiAny p_valor)
     {
@@ -124,7 +127,7 @@ public static class UtilidadesDeEjemplo
             OpenApiLong tipado => Convert.ToString(tipado.Value, CultureInfo.InvariantCulture),
             OpenApiFloat tipado => Convert.ToString(tipado.Value, CultureInfo.InvariantCulture),
             OpenApiDouble tipado => Convert.ToString(tipado.Value, CultureInfo.InvariantCulture),
-            OpenApiString tipado => "\"" + Convert.ToString(tipado.Value, CultureInfo.InvariantCulture).Replace("\"", "\\\"") + "\"",
+            OpenApiString tipado => JsonSerializer.Serialize(tipado.Value, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }),
             OpenApiDate tipado => "\"" + tipado.Value.ToString("yyyy-MM-dd") + "\"",
             OpenApiDateTime tipado => "\"" + tipado.Value.ToString("yyyy-MM-ddTHH:mm:ss") + "\"",
             OpenApiArray tipado => JsonSerializer.Serialize(tipado.ComoObjeto()),
@@ -165,7 +168,7 @@ public static class UtilidadesDeEjemplo
     /// Escapes text for use inside a C# regular string literal. A null input gives an empty body,
     /// so the caller emits "" rather than failing.
     /// </summary>
-    private static string EscaparLiteralDeCadena(string p_texto)
+    internal static string EscaparLiteralDeCadena(string p_texto)
     {
         if (p_texto == null) return "";
         // Escaped output is at least as long as the input, so the input length is a lower bound

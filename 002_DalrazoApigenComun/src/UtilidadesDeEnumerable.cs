@@ -22,17 +22,19 @@ public static class UtilidadesDeEnumerable {
     // continues where the head left off.
     IEnumerator<T> enumerator = source.GetEnumerator();
     // An empty sequence throws here rather than returning a default head.
-    if (!enumerator.MoveNext()) throw new InvalidOperationException($"{nameof(source)} contains no elements");
+    if (!enumerator.MoveNext()) { enumerator.Dispose(); throw new InvalidOperationException($"{nameof(source)} contains no elements"); }
     T head = enumerator.Current;
     IEnumerable<T> tail = Resto(enumerator);
     return (head, tail);
   }
 
   /// <summary>
-  /// Yields only what is left after the enumerator's current position; it never rewinds.
+  /// Yields only what is left after the enumerator's current position; it never rewinds. The
+  /// enumerator is disposed when the tail is read to the end or its reading is disposed.
   /// </summary>
   internal static IEnumerable<T> Resto<T>(IEnumerator<T> e) {
-    while (e.MoveNext())
-      yield return e.Current;
+    using (e)
+      while (e.MoveNext())
+        yield return e.Current;
   }
 }

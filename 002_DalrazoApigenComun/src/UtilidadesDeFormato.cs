@@ -11,10 +11,8 @@ public static class UtilidadesDeFormato {
   /// <returns>El formato de la extensión</returns>
   public static string? Extension(this string formato) {
     // Matching is exact and case-sensitive on the whole string, so a media type with parameters
-    // such as "; charset=utf-8" or different casing maps to null. Some results hold several
-    // extensions in one string, such as ".htm, .html", and some keys are descriptive text that a
-    // plain media type will never equal. "text/javascript" maps to ".mjs" because its plain entry
-    // is the one that matches. Callers must handle null for any unlisted type.
+    // such as "; charset=utf-8" or different casing maps to null. A type with several usual
+    // extensions gives the first of them. Callers must handle null for any unlisted type.
     return formato switch {
       "audio/aac" => ".aac",
       "application/x-abiword" => ".abw",
@@ -36,16 +34,15 @@ public static class UtilidadesDeFormato {
       "application/epub+zip" => ".epub",
       "application/gzip" => ".gz",
       "image/gif" => ".gif",
-      "text/html" => ".htm, .html",
+      "text/html" => ".htm",
       "image/vnd.microsoft.icon" => ".ico",
       "text/calendar" => ".ics",
       "application/java-archive" => ".jar",
-      "image/jpeg" => ".jpeg, .jpg",
-      "text/javascript (Specifications: HTML and RFC 9239)" => ".js",
+      "image/jpeg" => ".jpeg",
+      "text/javascript" => ".js",
       "application/json" => ".json",
       "application/ld+json" => ".jsonld",
-      "audio/midi, audio/x-midi" => ".mid, .midi",
-      "text/javascript" => ".mjs",
+      "audio/midi" or "audio/x-midi" => ".mid",
       "audio/mpeg" => ".mp3",
       "video/mp4" => ".mp4",
       "video/mpeg" => ".mpeg",
@@ -68,7 +65,7 @@ public static class UtilidadesDeFormato {
       "application/x-sh" => ".sh",
       "image/svg+xml" => ".svg",
       "application/x-tar" => ".tar",
-      "image/tiff" => ".tif, .tiff",
+      "image/tiff" => ".tif",
       "video/mp2t" => ".ts",
       "font/ttf" => ".ttf",
       "text/plain" => ".txt",
@@ -85,8 +82,8 @@ public static class UtilidadesDeFormato {
       "application/xml" => ".xml",
       "application/vnd.mozilla.xul+xml" => ".xul",
       "application/zip" => ".zip",
-      "video/3gpp; audio/3gpp if it doesn't contain video" => ".3gp",
-      "video/3gpp2; audio/3gpp2 if it doesn't contain video" => ".3g2",
+      "video/3gpp" or "audio/3gpp" => ".3gp",
+      "video/3gpp2" or "audio/3gpp2" => ".3g2",
       "application/x-7z-compressed" => ".7z",
       _ => null
     };

@@ -108,6 +108,25 @@ public class CasosDeUsoTests
     }
 
     [Fact]
+    public void CadaFormatoDelCuerpoTieneSuPeticionYLosTextosSeEscapan()
+    {
+        var v_carpeta = Entorno.Ejemplo();
+        var v_api = Entorno.Lee(v_carpeta, "api.yaml")
+            .Replace("    description: Gestión de mascotas\n", "    description: Gestión de mascotas\n    x-fecha: 2024-01-15\n")
+            .Replace("            X-Total:\n              schema:\n", "            X-Total:\n              schema:\n                description: \"Total \\\"real\\\"\\nsin filtro\"\n")
+            .Replace("        content:\n          application/json:\n            schema:\n              type: object\n              required: [nombre]\n",
+                "        content:\n          application/xml:\n            schema:\n              $ref: '#/components/schemas/Base'\n          application/json:\n            schema:\n              type: object\n              required: [nombre]\n");
+        File.WriteAllText(Path.Combine(v_carpeta, "api.yaml"), v_api);
+
+        var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml", "-c=apigen.config.json");
+        Assert.True(v_codigo == 0, v_salida);
+        var v_crea = Entorno.Lee(v_carpeta, "salida/CasosDeUso/Mascotas/ICreaMascota.cs");
+        Assert.Equal(2, v_crea.Split("Task<ICreaMascota.Mascota> CreaMascota(ICreaMascota.Peticion peticion);").Length - 1);
+        Assert.Contains("[ProduceCabeceraDeRespuesta(StatusCodes.Status200OK, typeof(int), \"X-Total\", \"Total \\\"real\\\"\\nsin filtro\")]", Entorno.Lee(v_carpeta, "salida/Controladores/Acciones/MascotasController.ListaMascotas.cs"));
+        Assert.Contains("[ExtensionOpenApi(\"x-fecha\", \"2024-01-15T00:00:00\")]", Entorno.Lee(v_carpeta, "salida/Controladores/MascotasController.cs"));
+    }
+
+    [Fact]
     public void SinRutaDeAccionesLasAccionesVanEnElControlador()
     {
         var v_configuracion = Entorno.Lee(Entorno.Ejemplo(), "apigen.config.json").Replace("\"asincrono\": true", "\"asincrono\": false").Replace(", \"rutaImplementacionesDeAcciones\": \"salida/Controladores/Acciones\"", "");

@@ -1,3 +1,5 @@
+using Dalrazo.Apigen.LineaDeComandos;
+
 namespace Dalrazo.Apigen.Tests;
 
 public class ProgramaTests
@@ -11,6 +13,23 @@ public class ProgramaTests
         Assert.Contains("'i' es obligatorio.", v_salida);
         Assert.Contains("-i=entrada.yaml [-c=apigen.config.json] [-op=operación]", v_salida);
         Assert.Contains("Fichero de entrada.", v_salida);
+    }
+
+    [Fact]
+    public void LosNumerosSeCompruebanAntesQueSusValidaciones()
+    {
+        var v_definiciones = new
+        {
+            n = Argumentos.Int64(),
+            p = Argumentos.Int().Valida(p => p > 0, "Debe ser positivo"),
+            o = Argumentos.Int().Opcional().Valida(p => p > 0, "Debe ser positivo")
+        };
+        var v_argumentos = Argumentos.Crear(new[] { "-n=5000000000", "-p=3", "-o=4" }, v_definiciones);
+        Assert.Equal(5000000000L, v_argumentos["n"]);
+        Assert.Equal(4, v_argumentos["o"]);
+
+        var v_error = Assert.Throws<ErrorArgumentosException>(() => Argumentos.Crear(new[] { "-n=1", "-p=abc", "-o=-1" }, v_definiciones));
+        Assert.Equal("'p' no es un valor numérico válido.\n'o' debe ser positivo. \n'p' es obligatorio.", v_error.Message);
     }
 
     [Fact]

@@ -212,12 +212,17 @@ namespace Dalrazo.Apigen.LineaDeComandos
             })
             .ToArray();
 
-            // Recoge los valores válidos en un diccionario
+            // Recoge los valores válidos en un diccionario; de un parámetro repetido vale el primero
             var v_diccionarioValores = t_valores
             .Where(p => p.Valor != null)
+            .DistinctBy(s => s.Parametro, StringComparer.InvariantCultureIgnoreCase)
             .ToDictionary(s => s.Parametro, s => s.Valor, StringComparer.InvariantCultureIgnoreCase);
 
             var v_mensajeError = "";
+
+            // Busca parámetros repetidos
+            foreach (var v_repetido in t_valores.Where(p => p.Valor != null).GroupBy(p => p.Parametro, StringComparer.InvariantCultureIgnoreCase).Where(p => p.Count() > 1))
+                v_mensajeError += string.Format("{1}'{0}' está repetido.", v_repetido.Key, string.IsNullOrEmpty(v_mensajeError) ? "" : "\n");
 
             // Busca parámetros no válidos
             var t_parametrosNoValidos = t_valores.Where(p => p.Definicion == null).ToArray();
@@ -357,10 +362,10 @@ namespace Dalrazo.Apigen.LineaDeComandos
 
         /// <summary>
         /// Walks the chain from the outermost descriptor to its Padre, down to the type descriptor.
-        /// Validators are added in walk order, so checks added later with Valida run before the
-        /// type's own parse check. When a text descriptor appears more than once, the innermost one
-        /// wins, because it is visited last and overwrites. A chain with no type descriptor leaves
-        /// the converter null.
+        /// The type's own parse check goes first, so checks added with Valida only see values of
+        /// that type; the others keep walk order, the ones added later first. When a text
+        /// descriptor appears more than once, the innermost one wins, because it is visited last
+        /// and overwrites. A chain with no type descriptor leaves the converter null.
         /// </summary>
         private static Definicion ObtenerDefinicion(string p_parametro, IDescriptorArgumento p_descriptor)
         {
@@ -375,22 +380,22 @@ namespace Dalrazo.Apigen.LineaDeComandos
             {
                 if (v_descriptor is DescriptorInt)
                 {
-                    v_validadores.Add(new Validador(p_valor => int.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
+                    v_validadores.Insert(0, new Validador(p_valor => int.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
                     v_conversor = (p_valor) => int.Parse(p_valor);
                 }
                 else if (v_descriptor is DescriptorLong)
                 {
-                    v_validadores.Add(new Validador(p_valor => long.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
+                    v_validadores.Insert(0, new Validador(p_valor => long.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
                     v_conversor = (p_valor) => long.Parse(p_valor);
                 }
                 else if (v_descriptor is DescriptorDecimal)
                 {
-                    v_validadores.Add(new Validador(p_valor => decimal.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
+                    v_validadores.Insert(0, new Validador(p_valor => decimal.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
                     v_conversor = (p_valor) => decimal.Parse(p_valor);
                 }
                 else if (v_descriptor is DescriptorDouble)
                 {
-                    v_validadores.Add(new Validador(p_valor => double.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
+                    v_validadores.Insert(0, new Validador(p_valor => double.TryParse((string)p_valor, out var _), "No es un valor numérico válido"));
                     v_conversor = (p_valor) => double.Parse(p_valor);
                 }
                 else if (v_descriptor is DescriptorFormatoString)
@@ -399,7 +404,7 @@ namespace Dalrazo.Apigen.LineaDeComandos
                 }
                 else if (v_descriptor is DescriptorDate)
                 {
-                    v_validadores.Add(new Validador(p_valor => DateTime.TryParse((string)p_valor, out var _), "No es una fecha válida"));
+                    v_validadores.Insert(0, new Validador(p_valor => DateTime.TryParse((string)p_valor, out var _), "No es una fecha válida"));
                     v_conversor = (p_valor) => DateTime.Parse(p_valor);
                 }
                 else if (v_descriptor is IDescriptorOpcional)
@@ -458,9 +463,9 @@ namespace Dalrazo.Apigen.LineaDeComandos
         {
             return new DescriptorInt();
         }
-        public static DescriptorInt Int64()
+        public static DescriptorLong Int64()
         {
-            return new DescriptorInt();
+            return new DescriptorLong();
         }
         public static DescriptorDate Date()
         {
@@ -632,12 +637,12 @@ namespace Dalrazo.Apigen.LineaDeComandos
         }
 
         /// <summary>
-        /// The raw string is converted to T before the user predicate runs. That conversion can
-        /// throw, because it runs ahead of the type's own parse check.
+        /// The raw string is converted to T, or to the type under a nullable T, before the user
+        /// predicate runs; the type's own parse check has already accepted it.
         /// </summary>
         public bool Validar(object p_valor)
         {
-            var v_valor = (T)Convert.ChangeType(p_valor, typeof(T));
+            var v_valor = (T)Convert.ChangeType(p_valor, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             return func(v_valor);
         }
     }
@@ -718,8 +723,8 @@ namespace Dalrazo.Apigen.LineaDeComandos
             string p_mensaje)
         {
             // Regex.IsMatch looks for a match anywhere in the value unless the pattern is
-            // anchored.
-            return new DescriptorValidacion<string>(p_descriptor, p_valor => Regex.IsMatch(p_valor, p_patron), p_mensaje);
+            // anchored. A missing value passes, so that it counts as missing.
+            return new DescriptorValidacion<string>(p_descriptor, p_valor => p_valor == null || Regex.IsMatch(p_valor, p_patron), p_mensaje);
         }
     }
     #endregion

@@ -67,10 +67,10 @@ namespace Dalrazo.Apigen.LineaDeComandos
                     // Busca un blanco por detrás
                     int v_blanco = v_linea.LastIndexOfAny(new[] { ' ', '.' });
 
-                    // Corta la línea a esa parte del texto 
+                    // Corta la línea a esa parte del texto; un punto se queda en ella
                     if (v_blanco > -1)
                     {
-                        v_linea = v_linea.Substring(0, v_blanco);
+                        v_linea = v_linea.Substring(0, v_linea[v_blanco] == '.' ? v_blanco + 1 : v_blanco);
 
                         yield return v_linea;
 

@@ -201,8 +201,8 @@ public class Accion {
       string v_statusCode = StatusCode(v_respuesta.CodigoDeEstado);
       foreach (Propiedad v_cabecera in v_respuesta.Cabeceras) {
         // For mapped output types, the header is documented with its source type, not the
-        // destination. The description is placed inside quotes without escaping.
-        yield return $"ProduceCabeceraDeRespuesta({v_statusCode}, typeof({(v_cabecera.Tipo is ITipoSalidaMapeable v_mapeable ? v_mapeable.TipoOrigen.Nombre : v_cabecera.Tipo.Nombre)}), \"{v_cabecera.NombreSinFormato}\", \"{v_cabecera.Descripcion ?? ""}\")";
+        // destination. The description is escaped for the string literal it is placed in.
+        yield return $"ProduceCabeceraDeRespuesta({v_statusCode}, typeof({(v_cabecera.Tipo is ITipoSalidaMapeable v_mapeable ? v_mapeable.TipoOrigen.Nombre : v_cabecera.Tipo.Nombre)}), \"{v_cabecera.NombreSinFormato}\", \"{UtilidadesDeEjemplo.EscaparLiteralDeCadena(v_cabecera.Descripcion)}\")";
       }
     }
   }

@@ -38,7 +38,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
             {
                 // Each body content type yields its own overload: path and operation parameters,
                 // then that content type's body parameter.
-                return Accion.Cuerpo.TiposDelCuerpo.Select(p_tipo =>
+                return Accion.Cuerpo.TiposDelCuerpo.Select((p_tipo, p_indice) =>
                 {
                     var parametros =
                         Accion.Ruta.Parameters.Concat(Accion.Operacion.Parameters).Select(p_parametro =>
@@ -60,7 +60,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
                             var ejemplo = p_parametro.Example.ComoTexto();
                             return new Parametro(nombre, tipo, descripcion, obligatorio, origen, esArrayDeEnum, ejemplo);
                         }).Concat(
-                                Accion.Operacion.RequestBody.Content.SelectMany(p =>
+                                Accion.Operacion.RequestBody.Content.Skip(p_indice).Take(1).SelectMany(p =>
                                 {
                                     // The body type is the write-only view, so read-only
                                     // properties never appear in a request model.

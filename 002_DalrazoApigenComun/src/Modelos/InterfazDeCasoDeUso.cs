@@ -110,7 +110,7 @@ public class InterfazDeCasoDeUso
 			// Each content type adds a single "peticion" parameter: DefaultIfEmpty over an empty
 			// sequence yields exactly that one element.
 			return accion.Cuerpo.TiposDelCuerpo.Select(
-				 p_tipo => new ListaDeParametros(
+				 (p_tipo, p_indice) => new ListaDeParametros(
 					 accion.Ruta.Parameters.Concat(accion.Operacion.Parameters)
 					   .Select(p_parametro => new Parametro(
 							p_parametro.Name,
@@ -135,7 +135,7 @@ public class InterfazDeCasoDeUso
 							 false,
 							 UtilidadesDeEjemplo.ComoTexto(p_parametro.Example)
 						 ))
-					   .Concat(this.accion.Operacion.RequestBody.Content.SelectMany(
+					   .Concat(this.accion.Operacion.RequestBody.Content.Skip(p_indice).Take(1).SelectMany(
 							p=>Enumerable.Empty<Parametro>().DefaultIfEmpty(
 								 new Parametro("peticion", Tipo.CreaTipo(configuracion, p.Value.Schema, null, "Peticion", Nombre ?? "", p.Key, true).SoloEscritura(), "Cuerpo de la petición", true, OrigenDeParametro.Cuerpo,false, null)
 							 )

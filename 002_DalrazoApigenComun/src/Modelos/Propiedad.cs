@@ -61,13 +61,14 @@ public class Propiedad
         get
         {
             // Notes are appended after the schema description, each preceded by a blank line so
-            // they render as separate paragraphs.
+            // they render as separate paragraphs. The message is the schema's own text, not the
+            // copy escaped for the attribute literal.
             var t_patch = this.patchModifica ?
                 "\n\n(Modificable en `PATCH`)" :
                 "";
             var t_mensaje = this.mensajeValidacion is null ?
                 "" :
-                "\n\n**NOTAS:** " + this.mensajeValidacion;
+                "\n\n**NOTAS:** " + this.Esquema.Extensions.DameValor<string>("x-apigen-mensaje-validacion");
             return this.Esquema.Description + t_patch + t_mensaje;
         }
     }

@@ -179,7 +179,7 @@ public class RespuestaDeAccion
         var t_tipos = this.respuesta.Content.Select(p =>
             Tipo.CreaTipo(this.configuracion, p.Value.Schema,
                           p_raiz, p_nombrePredeterminado,
-                          this.EsOk ? ClaseEstandar.Objeto(this.configuracion, p.Value.Schema.Nullable, p.Key) : ClaseEstandar.Excepcion(this.configuracion, p.Value.Schema.Nullable, p.Key),
+                          this.EsOk ? ClaseEstandar.Objeto(this.configuracion, p.Value.Schema?.Nullable ?? false, p.Key) : ClaseEstandar.Excepcion(this.configuracion, p.Value.Schema?.Nullable ?? false, p.Key),
                           p_nombreClaseContenedora, p.Key, false, true)
         ).ToArray();
         if (t_tipos.Any())

@@ -125,7 +125,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
             var v_esquemaCombinado = new OpenApiSchema
             {
                 Type = v_tipo,
-                Properties = p_esquemas.SelectMany(e => e.Properties).ToDictionary(p => p.Key, p => p.Value),
+                Properties = p_esquemas.SelectMany(e => e.Properties).GroupBy(p => p.Key).ToDictionary(p => p.Key, p => p.First().Value),
                 Required = new HashSet<string>(p_esquemas.SelectMany(e => e.Required).Distinct()),
                 Nullable = p_esquemas.Any(e => e.Nullable),
                 Description = p_esquemas.Select(e => e.Description).Where(e => !string.IsNullOrWhiteSpace(e)).FirstOrDefault(),
@@ -133,8 +133,8 @@ namespace Dalrazo.Apigen.Comun.Modelos
                 WriteOnly = p_esquemas.Any(e => e.WriteOnly),
                 Extensions = p_esquemas.SelectMany(e => e.Extensions).GroupBy(e => e.Key).ToDictionary(e => e.Key, e => e.First().Value),
                 AdditionalPropertiesAllowed = p_esquemas.Any(e => e.AdditionalPropertiesAllowed),
-                AdditionalProperties = p_esquemas.Any(e => e.AdditionalProperties != null) ? new OpenApiSchema { OneOf = p_esquemas.Select(e => e.AdditionalProperties).Where(e => e != null).ToArray() } : null,
-                Items = p_esquemas.Any(e => e.Items != null) ? new OpenApiSchema { OneOf = p_esquemas.Select(e => e.Items).Where(e => e != null).ToArray() } : null,
+                AdditionalProperties = p_esquemas.Any(e => e.AdditionalProperties != null) ? CombinaEsquemasAllOf(p_esquemas.Select(e => e.AdditionalProperties).Where(e => e != null).ToArray()) : null,
+                Items = p_esquemas.Any(e => e.Items != null) ? CombinaEsquemasAllOf(p_esquemas.Select(e => e.Items).Where(e => e != null).ToArray()) : null,
             };
             return v_esquemaCombinado;
         }
@@ -145,7 +145,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
         public static ITipo CreaTipo(Configuracion p_configuracion, OpenApiSchema p_esquema, string p_raiz, string p_nombrePredeterminado, string p_nombreClaseContenedora = null, string p_formato = null, bool p_omitirComoClaseContenedora = false, bool p_esTipoRespuesta = false)
         {
             // The default base type is a standard object whose nullability follows the schema.
-            return CreaTipo(p_configuracion, p_esquema, p_raiz, p_nombrePredeterminado, ClaseEstandar.Objeto(p_configuracion, p_esquema.Nullable, p_formato, null), p_nombreClaseContenedora, p_formato, p_omitirComoClaseContenedora, p_esTipoRespuesta);
+            return CreaTipo(p_configuracion, p_esquema, p_raiz, p_nombrePredeterminado, ClaseEstandar.Objeto(p_configuracion, p_esquema?.Nullable ?? false, p_formato, null), p_nombreClaseContenedora, p_formato, p_omitirComoClaseContenedora, p_esTipoRespuesta);
         }
 
         public static ITipo CreaTipo(Configuracion p_configuracion, OpenApiSchema p_esquema, string p_raiz, string p_nombrePredeterminado, ITipo p_derivaDe, string p_nombreClaseContenedora, string p_formato, bool p_omitirComoClaseContenedora = false, bool p_esTipoRespuesta = false)
