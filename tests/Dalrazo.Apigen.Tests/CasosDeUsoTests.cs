@@ -74,12 +74,8 @@ public class CasosDeUsoTests
     [Fact]
     public void UnaRespuestaSinContenidoConCabecerasLasDevuelve()
     {
-        var v_carpeta = Entorno.Ejemplo();
-        var v_api = Entorno.Lee(v_carpeta, "api.yaml").Replace("description: Borrada\n", "description: Borrada\n          headers:\n            X-Traza:\n              schema:\n                type: string\n");
-        File.WriteAllText(Path.Combine(v_carpeta, "api.yaml"), v_api);
+        var v_carpeta = Entorno.GeneraEjemploCambiado(p => p.Replace("description: Borrada\n", "description: Borrada\n          headers:\n            X-Traza:\n              schema:\n                type: string\n"));
 
-        var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml", "-c=apigen.config.json");
-        Assert.True(v_codigo == 0, v_salida);
         var v_mapeos = Entorno.Lee(v_carpeta, "salida/Mapeos/Mascotas/BorraMascotaMapeos.cs");
         Assert.Contains("BorraMascotaOkSinContenido(this ControllerBase p_controlador, IBorraMascota.Resultados p_resultado)\n        {\n            p_controlador.Response.Headers[\"X-Traza\"] = Convert.ToString(p_resultado.X_Traza);\n            return p_controlador.StatusCode(204);", v_mapeos);
     }
@@ -110,16 +106,12 @@ public class CasosDeUsoTests
     [Fact]
     public void CadaFormatoDelCuerpoTieneSuPeticionYLosTextosSeEscapan()
     {
-        var v_carpeta = Entorno.Ejemplo();
-        var v_api = Entorno.Lee(v_carpeta, "api.yaml")
+        var v_carpeta = Entorno.GeneraEjemploCambiado(p => p
             .Replace("    description: Gestión de mascotas\n", "    description: Gestión de mascotas\n    x-fecha: 2024-01-15\n")
             .Replace("            X-Total:\n              schema:\n", "            X-Total:\n              schema:\n                description: \"Total \\\"real\\\"\\nsin filtro\"\n")
             .Replace("        content:\n          application/json:\n            schema:\n              type: object\n              required: [nombre]\n",
-                "        content:\n          application/xml:\n            schema:\n              $ref: '#/components/schemas/Base'\n          application/json:\n            schema:\n              type: object\n              required: [nombre]\n");
-        File.WriteAllText(Path.Combine(v_carpeta, "api.yaml"), v_api);
+                "        content:\n          application/xml:\n            schema:\n              $ref: '#/components/schemas/Base'\n          application/json:\n            schema:\n              type: object\n              required: [nombre]\n"));
 
-        var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml", "-c=apigen.config.json");
-        Assert.True(v_codigo == 0, v_salida);
         var v_crea = Entorno.Lee(v_carpeta, "salida/CasosDeUso/Mascotas/ICreaMascota.cs");
         Assert.Equal(2, v_crea.Split("Task<ICreaMascota.Mascota> CreaMascota(ICreaMascota.Peticion peticion);").Length - 1);
         Assert.Contains("[ProduceCabeceraDeRespuesta(StatusCodes.Status200OK, typeof(int), \"X-Total\", \"Total \\\"real\\\"\\nsin filtro\")]", Entorno.Lee(v_carpeta, "salida/Controladores/Acciones/MascotasController.ListaMascotas.cs"));

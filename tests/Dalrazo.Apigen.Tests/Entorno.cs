@@ -61,5 +61,18 @@ internal static class Entorno
         return v_carpeta;
     }
 
+    /// <summary>
+    /// Runs the example with its api.yaml changed by p_cambio, and with the given configuration
+    /// or its own, and returns its folder.
+    /// </summary>
+    public static string GeneraEjemploCambiado(Func<string, string> p_cambio, string? p_configuracion = null)
+    {
+        var v_carpeta = Ejemplo(p_configuracion);
+        File.WriteAllText(Path.Combine(v_carpeta, "api.yaml"), p_cambio(Lee(v_carpeta, "api.yaml")));
+        var (v_codigo, v_salida) = Ejecuta(v_carpeta, "-i=api.yaml", "-c=apigen.config.json");
+        Assert.True(v_codigo == 0, v_salida);
+        return v_carpeta;
+    }
+
     public static string Lee(string p_carpeta, string p_fichero) => File.ReadAllText(Path.Combine(p_carpeta, p_fichero));
 }

@@ -38,15 +38,12 @@ public class TiposTests
     [Fact]
     public void PeticionesAceptanAllOfConDiccionarioArraySinElementosYEjemplosConEscapes()
     {
-        var v_carpeta = Entorno.Ejemplo("{ \"peticiones\": { \"espacioDeNombres\": \"Tienda.Peticiones\", \"ruta\": \"salida\" } }");
-        var v_api = Entorno.Lee(v_carpeta, "api.yaml").Replace("                nombre:\n                  type: string\n                  minLength: 1\n",
+        var v_carpeta = Entorno.GeneraEjemploCambiado(p => p.Replace("                nombre:\n                  type: string\n                  minLength: 1\n",
             "                nombre:\n                  type: string\n                  example: \"C:\\\\ruta\\n\\\"Niño\\\"\"\n                  minLength: 1\n" +
             "                lista:\n                  type: array\n" +
-            "                extras:\n                  allOf:\n                    - type: object\n                      additionalProperties:\n                        type: string\n");
-        File.WriteAllText(Path.Combine(v_carpeta, "api.yaml"), v_api);
+            "                extras:\n                  allOf:\n                    - type: object\n                      additionalProperties:\n                        type: string\n"),
+            "{ \"peticiones\": { \"espacioDeNombres\": \"Tienda.Peticiones\", \"ruta\": \"salida\" } }");
 
-        var (v_codigo, v_salida) = Entorno.Ejecuta(v_carpeta, "-i=api.yaml", "-c=apigen.config.json");
-        Assert.True(v_codigo == 0, v_salida);
         var v_peticion = Entorno.Lee(v_carpeta, "salida/CreaMascotaPeticion.cs");
         Assert.Contains("/// &quot;C:\\\\ruta\\n\\&quot;Niño\\&quot;&quot;\n", v_peticion);
         Assert.Contains("[JsonPropertyName(\"lista\")]", v_peticion);
