@@ -77,16 +77,16 @@ namespace Dalrazo.Apigen
                     string raiz = p_carpeta;
                     // Only a map whose sole key is "$ref" with a string value counts as a
                     // reference; "$ref" with sibling keys is kept as a normal map.
-                    if (objeto.Count == 1 && objeto.TryGetValue(DolarRef, out object puntero) && puntero is string puntero2)
+                    if (objeto.Count == 1 && objeto.TryGetValue(DolarRef, out object valorDeReferencia) && valorDeReferencia is string puntero)
                     {
-                        (resultado, raiz) = TrataComponente(puntero2, p_carpeta, p_definiciones, p_referencias);
+                        (resultado, raiz) = TrataComponente(puntero, p_carpeta, p_definiciones, p_referencias);
                         // A dictionary still being resolved holds this reference: putting it here
                         // would close a cycle, so the reference is kept, an external one as a full
                         // path, since the root's pass walks it again from another folder.
                         if (((Dictionary<object, object>)resultado).ContainsKey(Resolviendo))
                         {
                             resultado = objeto;
-                            if (!puntero2.StartsWith('#')) objeto[DolarRef] = Path.GetFullPath(Path.Combine(p_carpeta, puntero2));
+                            if (!puntero.StartsWith('#')) objeto[DolarRef] = Path.GetFullPath(Path.Combine(p_carpeta, puntero));
                         }
                     }
                     // A reference map is walked with the referenced file's folder, so nested
@@ -193,29 +193,29 @@ namespace Dalrazo.Apigen
         /// Splits at the first '/': "a/b/c" gives "a" and "b/c"; with no '/' the rest is empty and
         /// the loop stops.
         /// </summary>
-        private static SegmentoPuntero SiguienteSegmento(ReadOnlySpan<char> v_puntero)
+        private static SegmentoPuntero SiguienteSegmento(ReadOnlySpan<char> p_puntero)
         {
             ReadOnlySpan<char> segmento;
-            int idx = v_puntero.IndexOf('/');
+            int idx = p_puntero.IndexOf('/');
             if (idx > -1)
             {
-                segmento = v_puntero.Slice(0, idx);
-                v_puntero = v_puntero.Slice(idx + 1);
+                segmento = p_puntero.Slice(0, idx);
+                p_puntero = p_puntero.Slice(idx + 1);
             } else
             {
-                segmento = v_puntero;
-                v_puntero = ReadOnlySpan<char>.Empty;
+                segmento = p_puntero;
+                p_puntero = ReadOnlySpan<char>.Empty;
             }
-            return new SegmentoPuntero(segmento, v_puntero);
+            return new SegmentoPuntero(segmento, p_puntero);
         }
         /// <summary>
         /// Drops one leading '/', so "/components" and "components" walk alike.
         /// </summary>
-        internal static ReadOnlySpan<char> Puntero(ReadOnlySpan<char> v_puntero)
+        internal static ReadOnlySpan<char> Puntero(ReadOnlySpan<char> p_puntero)
         {
-            if (!v_puntero.IsEmpty && v_puntero[0] == '/')
-                v_puntero = v_puntero.Slice(1);
-            return v_puntero;
+            if (!p_puntero.IsEmpty && p_puntero[0] == '/')
+                p_puntero = p_puntero.Slice(1);
+            return p_puntero;
         }
 
         #endregion

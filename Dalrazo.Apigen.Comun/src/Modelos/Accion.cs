@@ -211,7 +211,7 @@ public class Accion {
   /// Only these codes are supported; any other response code, including "default" or ranges such as
   /// "2XX", throws when the attributes are listed.
   /// </summary>
-  private string StatusCode(string v_codigo) => v_codigo switch {
+  private string StatusCode(string p_codigo) => p_codigo switch {
     "200" => "StatusCodes.Status200OK",
     "201" => "StatusCodes.Status201Created",
     "202" => "StatusCodes.Status202Accepted",
@@ -260,7 +260,7 @@ public class Accion {
     if (p_parametro.Schema.Default is null)
       return new Parametro(v_nombre, v_tipo, v_descripcion, v_requerido, v_origen, v_limita, v_ejemplo);
     string? v_predeterminado = UtilidadesDeEjemplo.ComoCodigo(p_parametro.Schema.Default, v_tipo, configuracion);
-    return new Parametro(v_nombre, v_tipo, v_descripcion, v_requerido, (object?)v_predeterminado, v_origen, v_limita, v_ejemplo);
+    return new Parametro(v_nombre, v_tipo, v_descripcion, v_requerido, v_predeterminado, v_origen, v_limita, v_ejemplo);
   }
 
   private CasoDeUso CreaCasoDeUso() {

@@ -56,9 +56,9 @@ namespace Dalrazo.Apigen.Comun.Modelos
                                 Microsoft.OpenApi.Models.ParameterLocation.Header => OrigenDeParametro.Cabecera,
                                 _ => throw new System.NotSupportedException()
                             };
-                            var esArrayDeEnum = false;
+                            var limitaElementos = false;
                             var ejemplo = p_parametro.Example.ComoTexto();
-                            return new Parametro(nombre, tipo, descripcion, obligatorio, origen, esArrayDeEnum, ejemplo);
+                            return new Parametro(nombre, tipo, descripcion, obligatorio, origen, limitaElementos, ejemplo);
                         }).Concat(
                                 Accion.Operacion.RequestBody.Content.Skip(p_indice).Take(1).SelectMany(p =>
                                 {
@@ -88,9 +88,9 @@ namespace Dalrazo.Apigen.Comun.Modelos
                     Microsoft.OpenApi.Models.ParameterLocation.Header => OrigenDeParametro.Cabecera,
                     _ => throw new System.NotSupportedException()
                 };
-                var esArrayDeEnum = false;
+                var limitaElementos = false;
                 var ejemplo = p_parametro.Example.ComoTexto();
-                return new Parametro(nombre, tipo, descripcion, obligatorio, origen, esArrayDeEnum, ejemplo);
+                return new Parametro(nombre, tipo, descripcion, obligatorio, origen, limitaElementos, ejemplo);
             }).ToArray();
 
             // Always yields a single list, even when it is empty, so a body-less action still has

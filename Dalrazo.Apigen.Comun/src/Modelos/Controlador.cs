@@ -48,11 +48,11 @@ public class Controlador
     {
         if (tag.Extensions.Any())
         {
-            foreach (var attrib in tag.Extensions)
+            foreach (var extension in tag.Extensions)
             {
                 // The cast assumes every extension value is an IOpenApiAny and throws otherwise.
-                var ex = (Microsoft.OpenApi.Any.IOpenApiAny)attrib.Value;
-                yield return $"ExtensionOpenApi(\"{attrib.Key}\", {ex.ComoLiteral()})";
+                var valor = (Microsoft.OpenApi.Any.IOpenApiAny)extension.Value;
+                yield return $"ExtensionOpenApi(\"{extension.Key}\", {valor.ComoLiteral()})";
             }
         }
     }

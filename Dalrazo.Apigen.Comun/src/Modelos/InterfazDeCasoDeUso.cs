@@ -186,16 +186,16 @@ public class InterfazDeCasoDeUso
 	/// </summary>
 	public ITipo CreaTipo(FormatoDeRespuestaDeAccion p_respuesta)
 	{
-		var @namespace = (string) null;
+		string? raiz = null;
 		var nombre     = p_respuesta.Nombre;
 
-		var namespacepadre = Nombre;
+		var claseContenedora = Nombre;
 
 		// Without headers the mapped response type is used as it is; with headers a wrapper object
 		// holds the result plus one property per header.
 		if (p_respuesta.RespuestaDeAccion.Cabeceras.Length == 0)
 		{
-			var res = p_respuesta.MapeaTipo(namespacepadre, @namespace, nombre).SoloLectura();
+			var res = p_respuesta.MapeaTipo(claseContenedora, raiz, nombre).SoloLectura();
 			this.mapeoDeTipos.Add(res, p_respuesta);
 			this.mapeoDeFormatoDeRespuestaDeAccion.Add(p_respuesta, res);
 			return res;
@@ -233,10 +233,10 @@ public class InterfazDeCasoDeUso
 			var tipoSinMapear = Tipo.CreaTipo(
 					configuracion,
 					esquemaObjeto,
-					@namespace,
+					raiz,
 					nombre,
 					ClaseEstandar.Objeto(configuracion,p_respuesta.Esquema?.Nullable ?? false, p_respuesta.Formato, null),
-					namespacepadre,
+					claseContenedora,
 					p_respuesta.Formato,
 					false,
 					true
@@ -268,12 +268,12 @@ public class InterfazDeCasoDeUso
 			return CreaTipo(p_respuestas[0]);
 		}
 
-		var @namespace = (string) null;
+		string? raiz = null;
 		// For example, action "Lista" and format F become "ListaRespuesta" plus the mapped form of
 		// F.
 		var nombre     = accion.Nombre + "Respuesta" + UtilidadesDeCadena.MapeaFormato(p_formato);
 		
-		var namespacepadre = Nombre;
+		var claseContenedora = Nombre;
 
 		List<OpenApiSchema> mapeados = new List<OpenApiSchema>();
 		foreach (var respuesta in p_respuestas)
@@ -289,7 +289,7 @@ public class InterfazDeCasoDeUso
 				properties.Add(cabecera.Nombre, cabecera.Esquema);
 			}
 			
-			OpenApiSchema tiposConcretos = new OpenApiSchema()
+			OpenApiSchema esquemaConcreto = new OpenApiSchema()
 			{
 				Type = "object",
 				Properties = properties,
@@ -302,7 +302,7 @@ public class InterfazDeCasoDeUso
 					{ "x-apigen-nombre", new OpenApiString("Resultado"+UtilidadesDeCadena.MapeaFormato(p_formato)+respuesta.RespuestaDeAccion.SufijoPredeterminado) }
 				},
 			};
-			mapeados.Add(tiposConcretos);
+			mapeados.Add(esquemaConcreto);
 		}
 
 		var esquemaObjeto = new OpenApiSchema()
@@ -316,10 +316,10 @@ public class InterfazDeCasoDeUso
 		var claseObjeto= Tipo.CreaTipo(
 			configuracion,
 			esquemaObjeto,
-			@namespace,
+			raiz,
 			nombre,
 			ClaseEstandar.Objeto(configuracion,false, p_formato, null),
-			namespacepadre,
+			claseContenedora,
 			p_formato,
 			false,
 			true

@@ -61,10 +61,10 @@ namespace Dalrazo.Apigen.Comun.Modelos
             }
             else
             {
-                string? v_usaClase;
-                if ((v_usaClase = p_esquema.Extensions.DameValor<string>("x-apigen-genera-clase")) != null)
+                string? v_generaClase;
+                if ((v_generaClase = p_esquema.Extensions.DameValor<string>("x-apigen-genera-clase")) != null)
                 {
-                    v_nombre = p_raiz + v_usaClase;
+                    v_nombre = p_raiz + v_generaClase;
                 }
                 else
                 {
@@ -122,7 +122,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
                 throw new NotSupportedException("Todos los esquemas de 'allOf' deben tener el mismo tipo o no tener tipo");
             }
 
-            var v_esquemaCombinado = new OpenApiSchema
+            return new OpenApiSchema
             {
                 Type = v_tipo,
                 Properties = p_esquemas.SelectMany(e => e.Properties).GroupBy(p => p.Key).ToDictionary(p => p.Key, p => p.First().Value),
@@ -136,7 +136,6 @@ namespace Dalrazo.Apigen.Comun.Modelos
                 AdditionalProperties = p_esquemas.Any(e => e.AdditionalProperties != null) ? CombinaEsquemasAllOf(p_esquemas.Select(e => e.AdditionalProperties).Where(e => e != null).ToArray()) : null,
                 Items = p_esquemas.Any(e => e.Items != null) ? CombinaEsquemasAllOf(p_esquemas.Select(e => e.Items).Where(e => e != null).ToArray()) : null,
             };
-            return v_esquemaCombinado;
         }
 
 
