@@ -72,27 +72,24 @@ namespace Dalrazo.Apigen
             // controllers, and the action filter below narrows to the requested one.
             Controlador[] controladores =
                 p_documento.Paths.Where(p => p.Value.Operations.Any(p_par => string.IsNullOrEmpty(p_operacion) || string.Equals(p_par.Value.OperationId, p_operacion, StringComparison.OrdinalIgnoreCase)))
-                    .Select((p) => (p.Key, p.Value))
-                    .SelectMany(p => p.Value.Operations.Select(q => (p.Key, p.Value, q.Key, q.Value)))
+                    .SelectMany(p => p.Value.Operations.Select(q => (Dir: p.Key, Path: p.Value, Tipo: q.Key, Operacion: q.Value)))
                     .SelectMany(p =>
-                          p.Item4.Tags.Select(p_tag => (p_tag, p.Item1, p.Item2, p.Item3, p.Item4)))
-                    .GroupBy(p_accion => p_accion.Item1, (p_tag, p) => new Controlador(p_configuracion, p_tag, p)).ToArray();
+                          p.Operacion.Tags.Select(p_tag => (Tag: p_tag, p.Dir, p.Path, p.Tipo, p.Operacion)))
+                    .GroupBy(p_accion => p_accion.Tag, (p_tag, p) => new Controlador(p_configuracion, p_tag, p)).ToArray();
             // With an empty operation id every action is kept; otherwise only those whose id
             // matches ignoring case.
             Accion[] acciones = (from p in controladores from p_accion in p.Acciones where (string.IsNullOrEmpty(p_operacion) || string.Equals(p_accion.Operacion.OperationId, p_operacion, StringComparison.OrdinalIgnoreCase)) select p_accion).ToArray();
-            Cuerpo[] cuerpos = (from p in acciones select p.Cuerpo).Where(p_cuerpo => (p_cuerpo != null)).ToArray();
+            Cuerpo[] cuerpos = (from p in acciones select p.Cuerpo).Where(p_cuerpo => p_cuerpo != null).ToArray();
             CasoDeUso[] casosDeUso = (from p in acciones select p.CasoDeUso).ToArray();
             var enums = (from p in casosDeUso from p_enum in p.Interfaz.Modelos select p_enum).ToArray();
             RespuestaDeAccion[] respuestas = (from p in acciones from p_respuesta in p.Respuestas select p_respuesta).ToArray();
             ResultadoDeCasoDeUso[] resultados = (from p in acciones from p_resultado in p.ResultadosDeCasosDeUso select p_resultado).ToArray();
             Mapeo<ResultadoDeCasoDeUso, RespuestaDeAccion>[] mapeos = (from p in acciones from p_mapeo in p.Mapeos select p_mapeo).ToArray();
 
-            var titulo = p_documento.Info.Description;
-            var api = new Api(titulo,
-                (controladores), (acciones), (cuerpos),
-                (respuestas), (casosDeUso), (resultados), (mapeos),
-                (enums));
-            return api;
+            return new Api(p_documento.Info.Description,
+                controladores, acciones, cuerpos,
+                respuestas, casosDeUso, resultados, mapeos,
+                enums);
         }
     }
 }

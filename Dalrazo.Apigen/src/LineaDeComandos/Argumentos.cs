@@ -24,9 +24,9 @@ namespace Dalrazo.Apigen.LineaDeComandos
 
         #region Tratamiento de argumentos en los programas principales
 
-        /// <summary>Trata los argumentos y capura y trata las excepciones con las acciones recibidas en parámetros. 'p_args' son los argumentos de línea de comandos. 'v_definiciones' representa su definición. 'p_mostrarErrorArgumentos' muestra el error resultante de analizar los argumentos de línea de comandos (normalmente en Console.Out)</summary>
+        /// <summary>Trata los argumentos y capura y trata las excepciones con las acciones recibidas en parámetros. 'p_args' son los argumentos de línea de comandos. 'p_definiciones' representa su definición. 'p_mostrarErrorArgumentos' muestra el error resultante de analizar los argumentos de línea de comandos (normalmente en Console.Out)</summary>
         /// <returns>Un objeto que comtiene los parámetros válidos de entrada del programa o null, si ocurrió algún problema</returns>
-        public static Argumentos Tratar<T>(string[] p_args, T v_definiciones, Action<ErrorArgumentosException> p_mostrarErrorArgumentos)
+        public static Argumentos Tratar<T>(string[] p_args, T p_definiciones, Action<ErrorArgumentosException> p_mostrarErrorArgumentos)
         {
             // Any failure ends the process with exit code 1, so callers get either a valid object
             // or no return at all.
@@ -35,12 +35,10 @@ namespace Dalrazo.Apigen.LineaDeComandos
                 // The assembly Description becomes the heading of the usage text, and the Product
                 // becomes the program name shown before the parameter list. Either is null when
                 // the attribute is absent, and the usage text then leaves it out.
-                var v_attProg = Utilidades.ObtenerValorAtributo<AssemblyDescriptionAttribute>(p_atributo => p_atributo.Description);
-                var v_attDesc = Utilidades.ObtenerValorAtributo<AssemblyProductAttribute>(p_atributo => p_atributo.Product);
+                var v_descripcion = Utilidades.ObtenerValorAtributo<AssemblyDescriptionAttribute>(p_atributo => p_atributo.Description);
+                var v_programa = Utilidades.ObtenerValorAtributo<AssemblyProductAttribute>(p_atributo => p_atributo.Product);
 
-                var v_argumentos = Crear(v_attProg, v_attDesc, p_args, v_definiciones);
-
-                return v_argumentos;
+                return Crear(v_descripcion, v_programa, p_args, p_definiciones);
             }
             catch (ErrorArgumentosException e)
             {
@@ -60,13 +58,13 @@ namespace Dalrazo.Apigen.LineaDeComandos
             return null;
         }
 
-        /// <summary>Trata los argumentos y capura y trata las excepciones definiendo que se van a mostrar por consola. 'p_args' son los argumentos de línea de comandos. 'v_definiciones' representa su definición</summary>
+        /// <summary>Trata los argumentos y capura y trata las excepciones definiendo que se van a mostrar por consola. 'p_args' son los argumentos de línea de comandos. 'p_definiciones' representa su definición</summary>
         /// <returns>Un objeto que comtiene los parámetros válidos de entrada del programa o null, si ocurrió algún problema</returns>
-        public static Argumentos Tratar<T>(string[] p_args, T v_definiciones)
+        public static Argumentos Tratar<T>(string[] p_args, T p_definiciones)
         {
             // This overload prints the message, a blank line and the usage text, wrapped to the
             // console width.
-            return Tratar(p_args, v_definiciones, p_excepcion =>
+            return Tratar(p_args, p_definiciones, p_excepcion =>
             {
                 Console.WriteLine(p_excepcion.Message);
                 Console.WriteLine();
@@ -411,30 +409,29 @@ namespace Dalrazo.Apigen.LineaDeComandos
                 {
                     v_opcional = true;
                 }
-                else if (v_descriptor is DescriptorDescripcion)
+                else if (v_descriptor is DescriptorDescripcion v_descriptorDescripcion)
                 {
-                    v_descripcion = ((DescriptorDescripcion)v_descriptor).Descripcion;
+                    v_descripcion = v_descriptorDescripcion.Descripcion;
                 }
-                else if (v_descriptor is DescriptorDescripcionValor)
+                else if (v_descriptor is DescriptorDescripcionValor v_descriptorDescripcionValor)
                 {
-                    v_descripcionValor = ((DescriptorDescripcionValor)v_descriptor).DescripcionValor;
+                    v_descripcionValor = v_descriptorDescripcionValor.DescripcionValor;
                 }
-                else if (v_descriptor is IDescriptorValidador)
+                else if (v_descriptor is IDescriptorValidador v_descriptorValidador)
                 {
-                    v_validadores.Add(new Validador(((IDescriptorValidador)v_descriptor).Validar, ((IDescriptorValidador)v_descriptor).MensajeError));
+                    v_validadores.Add(new Validador(v_descriptorValidador.Validar, v_descriptorValidador.MensajeError));
                 }
                 else throw new NotSupportedException();
 
                 // Only descriptors with a Padre continue the chain. The type descriptors have
                 // none, so they end it.
-                if (v_descriptor is IDescriptorTienePadre)
-                    v_descriptor = ((IDescriptorTienePadre)v_descriptor).Padre;
+                if (v_descriptor is IDescriptorTienePadre v_descriptorConPadre)
+                    v_descriptor = v_descriptorConPadre.Padre;
                 else
                     v_descriptor = null;
             }
 
-            Definicion v_definicion = new Definicion(p_parametro, p_descriptor, v_opcional, v_descripcion, v_descripcionValor, v_validadores.ToArray(), v_conversor);
-            return v_definicion;
+            return new Definicion(p_parametro, p_descriptor, v_opcional, v_descripcion, v_descripcionValor, v_validadores.ToArray(), v_conversor);
         }
         #endregion
 
