@@ -74,11 +74,11 @@ namespace Dalrazo.Apigen.Comun.Modelos
                         && (v_nombreClaseRespuesta = p_esquema.Extensions.DameValor<string>("x-apigen-nombre-respuesta"))
                         != null)
                     {
-                        v_nombre = v_nombreClaseRespuesta == null ? "" : v_nombreClaseRespuesta;
+                        v_nombre = v_nombreClaseRespuesta;
                     }
                     else if ((v_nombreClase = p_esquema.Extensions.DameValor<string>("x-apigen-nombre")) != null)
                     {
-                        v_nombre = v_nombreClase == null ? "" : v_nombreClase;
+                        v_nombre = v_nombreClase;
                     }
                     else
                     {
@@ -254,8 +254,7 @@ namespace Dalrazo.Apigen.Comun.Modelos
                             var v_nombreClase = p_esquema.Extensions.DameValor<string>("x-apigen-nombre");
                             if (v_nombreClase != null)
                             {
-                                var v_nombre = v_nombreClase == null ? "" : v_nombreClase;
-                                v_tipo = new TipoEnum(v_nombre, p_nombreClaseContenedora, v_valores, v_etiquetas, p_esquema, p_formato, p_esquema.Nullable);
+                                v_tipo = new TipoEnum(v_nombreClase, p_nombreClaseContenedora, v_valores, v_etiquetas, p_esquema, p_formato, p_esquema.Nullable);
                                 break;
                             }
                             else
